@@ -1,0 +1,15 @@
+using GALREVAN.Framework.Business;
+using GALREVAN.OrderService.Entities;
+
+namespace GALREVAN.OrderService.Business
+{
+    /// <summary>
+    /// Hook run after an order is deleted; Order sets the run position among hooks.
+    /// </summary>
+    public interface IOrderGroupAfterDeletedInterceptor
+    {
+        int Order { get; }
+
+        Task Intercept(BaseOrderEntity order, RequestUser actor);
+    }
+}

@@ -1,0 +1,210 @@
+using GALREVAN.Framework.Common;
+using GALREVAN.OrderService.Entities;
+using GALREVAN.OrderService.Entities.Enums;
+using GALREVAN.OrderService.Entities.Interfaces;
+
+namespace GALREVAN.OrderService.Business
+{
+    public static class OrderExtensions
+    {
+        /// <summary>
+        /// Returns null when no form is named "Default". Only Name is compared here, unlike
+        /// GetFirstForm, which also accepts a match on Type.
+        /// </summary>
+        public static IEnumerable<ILineItem> GetFirstFormLineItems(this IOrderGroup orderGroup)
+        {
+            return orderGroup.OrderForms.FirstOrDefault(x => x.Name.Equals("Default", StringComparison.OrdinalIgnoreCase))?.LineItems;
+        }
+
+        /// <summary>
+        /// Looks up an existing form by name or type. If none is found, a new form is built with an
+        /// id derived from the order id and the type, so the same inputs always give the same id.
+        /// </summary>
+        public static IOrderForm GetOrCreateFirstForm(this IOrderGroup orderGroup, string orderFormType)
+        {
+            var orderForm = orderGroup.GetFirstForm(orderFormType);
+
+            if (orderForm != null)
+            {
+                return orderForm;
+            }
+
+            var applicationId = orderGroup.ApplicationId;
+            var orderId = orderGroup.Id;
+            var customerId = orderGroup.CustomerId;
+            var customerName = orderGroup.CustomerName;
+            // A null or empty type becomes "Default". The lookup above, however, used the raw
+            // value.
+            var type = string.IsNullOrEmpty(orderFormType) ? "Default" : orderFormType;
+
+            var result = new OrderForm
+            {
+                Name = type,
+                Type = type,
+                ApplicationId = applicationId,
+                OrderId = orderId,
+                OrderFormId = GuidUtils.GenerateGuidFromString(orderId + type)
+            };
+
+            if (orderGroup.OrderForms != null)
+            {
+                // ToList() makes a copy, so the new form is not added to orderGroup.OrderForms.
+                // The caller gets a detached form.
+                orderGroup.OrderForms.ToList().Add(result);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The match is case-insensitive on either Name or Type. A form with a null Name throws.
+        /// </summary>
+        public static IOrderForm GetFirstForm(this IOrderGroup orderGroup, string orderFormName)
+        {
+            return orderGroup.OrderForms.FirstOrDefault(x => x.Name.Equals(orderFormName, StringComparison.OrdinalIgnoreCase)
+                || x.Type.Equals(orderFormName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Tries the form id first. If that fails, it looks for the form that holds a payment with
+        /// the same PaymentId. Returns null if neither matches.
+        /// </summary>
+        public static IOrderForm GetFirstForm(this IOrderGroup orderGroup, IPayment payment)
+        {
+            var orderForm = orderGroup.OrderForms.FirstOrDefault(x => x.OrderFormId == payment.OrderFormId);
+
+            if (orderForm != null)
+            {
+                return orderForm;
+            }
+
+            return orderGroup.OrderForms.FirstOrDefault(f => f.Payments.Any(x => x.PaymentId == payment.PaymentId));
+        }
+
+        public static IPayment GetFirstPayment(this IOrderGroup orderGroup)
+        {
+            var defaultForm =
+                orderGroup.OrderForms.FirstOrDefault(x => x.Name.Equals("Default", StringComparison.OrdinalIgnoreCase) ||
+                   x.Type.Equals("Default", StringComparison.OrdinalIgnoreCase));
+
+            // Throws NullReferenceException when no default form exists.
+            return defaultForm.Payments.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Reuses a payment with this method only when its status is at or below Cancelled in the
+        /// enum order. Otherwise a new payment is created.
+        /// </summary>
+        public static IPayment GetOrCreatePayment(this IOrderGroup orderGroup, Guid paymentMethodId)
+        {
+            var defaultForm = orderGroup.GetFirstForm("Default");
+            if (defaultForm == null)
+            {
+                throw new ArgumentException("OrderFormNotFound");
+            }
+            var payment = defaultForm
+                ?.Payments
+                ?.FirstOrDefault(x => x.PaymentMethodId == paymentMethodId && (int)x.StatusEnumObj <= (int)PaymentStatusEnum.Cancelled);
+
+            if (payment == null)
+            {
+                payment = orderGroup.CreatePayment(defaultForm);
+                // CreatePayment already adds the payment to a ToList() copy, and this line does
+                // the same. Neither call changes defaultForm.Payments.
+                defaultForm.Payments.ToList().Add(payment);
+            }
+
+            return payment;
+        }
+
+        public static IPayment GetOrCreateFirstPayment(this IOrderGroup orderGroup)
+        {
+            return orderGroup.GetOrCreateFirstPayment(null);
+        }
+
+        /// <summary>
+        /// A null paymentId, or an id that is not found, always creates a new payment.
+        /// </summary>
+        public static IPayment GetOrCreateFirstPayment(this IOrderGroup orderGroup, Guid? paymentId)
+        {
+            var defaultForm = orderGroup.GetFirstForm("Default");
+            if (defaultForm == null)
+            {
+                throw new ArgumentException("OrderFormNotFound");
+            }
+            IPayment payment = null;
+
+            if (paymentId != null)
+            {
+                payment = defaultForm
+                    ?.Payments
+                    ?.FirstOrDefault(x => x.PaymentId == paymentId.Value);
+            }
+
+            if (payment == null)
+            {
+                payment = orderGroup.CreatePayment(defaultForm);
+                defaultForm.Payments.ToList().Add(payment);
+            }
+
+            return payment;
+        }
+
+        /// <summary>
+        /// Builds a payment with a random id and status Initialized, with the billing address id
+        /// set to "BillingAddress" and IsSync false.
+        /// </summary>
+        public static IPayment CreatePayment(this IOrderGroup orderGroup, IOrderForm orderForm)
+        {
+            var payment = new OrderPayment
+            {
+                ApplicationId = orderGroup.ApplicationId,
+                OrderId = orderGroup.Id,
+                OrderFormId = orderForm.OrderFormId,
+                CustomerId = orderGroup.CustomerId,
+                CustomerName = orderGroup.CustomerName,
+                PaymentId = Guid.NewGuid(),
+                BillingAddressId = "BillingAddress",
+                StatusEnumObj = PaymentStatusEnum.Initialized,
+                MetadataContentObjs = [],
+                SubmittedTime = DateTime.UtcNow,
+                IsSync = false
+            };
+
+            orderForm.Payments.ToList().Add(payment);
+
+            return payment;
+        }
+
+        /// <summary>
+        /// Update Sync all detail
+        /// </summary>
+        /// <param name="orderGroup"></param>
+        /// <param name="isSync">false = Không sync</param>
+        public static void UpdateSyncAllDetail(this IOrderGroup orderGroup, bool? isSync)
+        {
+            // Sets the same IsSync value on every form, line item, payment and address. Null
+            // collections throw.
+            var orderForms = orderGroup.OrderForms;
+            foreach (var orderForm in orderForms)
+            {
+                orderForm.IsSync = isSync;
+                var lineItems = orderForm.LineItems;
+                foreach (var lineItem in lineItems)
+                {
+                    lineItem.IsSync = isSync;
+                }
+                var payments = orderForm.Payments;
+                foreach (var payment in payments)
+                {
+                    payment.IsSync = isSync;
+                }
+            }
+            var ordeAddresses = orderGroup.Addresses;
+            foreach (var address in ordeAddresses)
+            {
+                address.IsSync = isSync;
+            }
+        }
+    }
+}
