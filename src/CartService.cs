@@ -6,7 +6,6 @@ using GALREVAN.BaseService.Business;
 using GALREVAN.BaseService.Business.Sequence;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Models.Requests;
 using GALREVAN.OrderService.Entities;
 using GALREVAN.OrderService.Entities.Enums;
 using GALREVAN.OrderService.Entities.Interfaces;

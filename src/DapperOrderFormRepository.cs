@@ -6,7 +6,6 @@ namespace GALREVAN.OrderService.Business {
     using GALREVAN.Framework.DB.Extensions;
     using GALREVAN.OrderService.DB;
     using GALREVAN.OrderService.Entities;
-    using GALREVAN.OrderService.Entities.Base;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using GALREVAN.Framework.DB.Extensions;
-using GALREVAN.Framework.Models;
 using GALREVAN.OrderService.Business.Models;
 using GALREVAN.OrderService.DB;
 using GALREVAN.OrderService.Entities;

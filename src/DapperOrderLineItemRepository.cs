@@ -9,7 +9,6 @@ using GALREVAN.OrderService.DB;
 using GALREVAN.Framework.Cache;
 using System.Data;
 using GALREVAN.Framework.DB.Extensions;
-using GALREVAN.OrderService.Entities.Base;
 
 namespace GALREVAN.OrderService.Business
 {

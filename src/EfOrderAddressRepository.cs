@@ -4,7 +4,6 @@ using GALREVAN.Framework.Common;
 using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.OrderService.DB;
 using GALREVAN.OrderService.Entities;
-using GALREVAN.OrderService.Entities.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using GALREVAN.Framework.Common;
 using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.OrderService.DB;
 using GALREVAN.OrderService.Entities;
-using GALREVAN.Metadata.Common;
 using GALREVAN.OrderService.Business.Models;
 
 namespace GALREVAN.OrderService.Business

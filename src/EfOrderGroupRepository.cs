@@ -9,7 +9,6 @@ namespace GALREVAN.OrderService.Business
     using GALREVAN.OrderService.Business.Models;
     using GALREVAN.OrderService.DB;
     using GALREVAN.OrderService.Entities;
-    using GALREVAN.OrderService.Models;
 
     /// <summary>
     /// Repository for orders and carts. Every read and write is scoped by applicationId, so a row

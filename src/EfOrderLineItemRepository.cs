@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using GALREVAN.OrderService.Business.Models;
 using GALREVAN.OrderService.DB;
 using GALREVAN.OrderService.Entities;
-using GALREVAN.OrderService.Entities.Base;
 using GALREVAN.OrderService.Entities.Enums;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Cache;

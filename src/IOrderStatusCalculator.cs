@@ -1,4 +1,3 @@
-using GALREVAN.Framework.DB;
 using GALREVAN.OrderService.Entities.Interfaces;
 
 namespace GALREVAN.OrderService.Business;

@@ -1,5 +1,4 @@
 using GALREVAN.OrderService.Entities.Interfaces;
-using GALREVAN.Framework.DB;
 using GALREVAN.OrderService.Entities;
 
 namespace GALREVAN.OrderService.Business;

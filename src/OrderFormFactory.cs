@@ -1,7 +1,5 @@
 using AutoMapper;
-using S_ERP.Metadata.Models;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.ApiUtils.Dapper;
 using GALREVAN.OrderService.Entities;
 using GALREVAN.OrderService.Entities.Interfaces;
 using static GALREVAN.Framework.Common.LinqExtensions;

@@ -3,10 +3,23 @@ using GALREVAN.OrderService.Entities.Interfaces;
 
 namespace GALREVAN.OrderService.Business
 {
-    /// <summary>
-    /// Service for order forms; it declares no members of its own.
-    /// </summary>
     public class OrderFormService : IOrderFormService
     {
+        private readonly IOrderService _orderService;
+
+        public OrderFormService(IOrderService orderService)
+        {
+            _orderService = orderService;
+        }
+
+        /// <summary>
+        /// Saves the form, its line items and payments through the order service, which also clears
+        /// the order's cache entry.
+        /// </summary>
+        public virtual async Task<IOrderForm> SaveAsync(Guid applicationId, IOrderForm orderForm, RequestUser actor)
+        {
+            var saved = await _orderService.SaveOrderFormsAsync(applicationId, new OrderId(orderForm.OrderId), new[] { orderForm }, actor);
+            return saved?.FirstOrDefault();
+        }
     }
 }

@@ -147,10 +147,8 @@ namespace GALREVAN.OrderService.Business
 
         public virtual async Task<ILineItem> SaveAsync(Guid applicationId, ILineItem lineItem, Guid actorId)
         {
-            // The "as" cast gives null for an ILineItem that is not an OrderLineItem. That null
-            // goes to the factory unchanged.
-            var x = await _orderLineItemFactory.ConvertToLineItemEntity(lineItem as OrderLineItem);
-            var res = await SaveAsync(applicationId, new[] { x }, actorId);
+            // The batch overload converts the item through the factory.
+            var res = await SaveAsync(applicationId, new[] { lineItem }, actorId);
             // Null when the repository returns no saved entity.
             return res.FirstOrDefault();
         }

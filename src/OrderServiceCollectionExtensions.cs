@@ -9,10 +9,10 @@ using GALREVAN.BaseService.Business;
 using GALREVAN.Framework.ApiUtils.Utils;
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Cache.Integrations;
-using GALREVAN.Framework.Common.Configs;
 using GALREVAN.Framework.Configuration;
 using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.OrderService.Business.Payment;
+using GALREVAN.OrderService.Business.Payment.Export;
 using GALREVAN.OrderService.DB;
 using Syncfusion.Licensing;
 
@@ -114,7 +114,10 @@ namespace GALREVAN.OrderService.Business
             services.AddScoped<IOrderGroupAfterDeletedInterceptor, LogOrderGroupAfterDeletedInterceptor>();
             
             services.AddScoped<IPaymentTransactionControlRepository, DapperPaymentTransactionControlRepository>();
-            services.AddScoped<ITransactionControlPeriodRepository, DapperTransactionControlPeriodRepository>();
+            services.AddScoped<ITransactionControlPeriodRepository, EfTransactionControlPeriodRepository>();
+
+            services.AddScoped<IPaymentExportService, PaymentExportService>();
+            services.AddScoped<IPaymentTransactionControlExportService, Payment.Export.PaymentTransactionControlExportService>();
 
             return services;
         }

@@ -1,5 +1,4 @@
 using GALREVAN.Framework.Business;
-using GALREVAN.Metadata.Common.Payment;
 using GALREVAN.OrderService.Entities.Interfaces;
 
 namespace GALREVAN.OrderService.Business.Payment;

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using GALREVAN.OrderService.Entities.Enums;
-using GALREVAN.OrderService.Business.PaymentTransactionControl.Export;
 
 namespace GALREVAN.OrderService.Business.Payment.Export;
 
