@@ -31,12 +31,10 @@ namespace GALREVAN.OrderService.Business
 		/// </summary>
 		public virtual async Task RecalculateOrder(IEnumerable<IOrderGroup> orderGroups)
 		{
-			// A cancelled group stops the whole loop with break, not continue, so every group
-			// after it in the sequence is left unrecalculated.
 			foreach (var orderGroup in orderGroups)
 			{
                 //订单状态的取消
-				if (orderGroup.StatusEnumObj == OrderStatusEnum.Cancelled) { break; }
+				if (orderGroup.StatusEnumObj == OrderStatusEnum.Cancelled) { continue; }
 				// 计算每个配送方式的总额
 				await _orderFormCalculator.RecalculateOrderForm(orderGroup, orderGroup.OrderForms);
 				// 根据付款,配送更新订单状态
@@ -62,9 +60,7 @@ namespace GALREVAN.OrderService.Business
 		{
 			foreach (var orderGroup in orderGroups)
 			{
-				// Same break rule as above: the first completed group ends processing for all
-				// later groups.
-				if (orderGroup.StatusEnumObj == OrderStatusEnum.Completed) { break; }
+				if (orderGroup.StatusEnumObj == OrderStatusEnum.Completed) { continue; }
 				// 计算每个配送方式的总额
 				await _orderFormCalculator.RecalculateOrderFormCompleted(orderGroup, orderGroup.OrderForms);
 				// 根据付款,配送更新订单状态

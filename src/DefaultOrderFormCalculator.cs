@@ -31,9 +31,7 @@ namespace GALREVAN.OrderService.Business
 		{
 			foreach (var orderForm in orderForms)
 			{
-				// break, not continue: the first cancelled form leaves it and every later form
-				// untouched.
-				if (orderForm.StatusObj == OrderStatusEnum.Cancelled) { break; }
+				if (orderForm.StatusObj == OrderStatusEnum.Cancelled) { continue; }
 			    // 允许对购物车在计算之前进行相关处理
 				await PreCalculateOrderForm(orderGroup, orderForm);
 				// 订单行处理
