@@ -421,7 +421,7 @@ namespace GALREVAN.OrderService.Business
 
 		public virtual async Task<IOrderForm?> RemoveOrderFormAsync(Guid applicationId, OrderId orderId, string orderType, RequestUser actor)
 		{
-			var orderForm = await this._orderFormRepository.FindAsync(applicationId, orderId, orderType);
+			var orderForm = await this._orderFormRepository.FindByTypeAsync(applicationId, orderId, orderType);
 			return await this.RemoveOrderFormAsync(applicationId, orderId, orderForm.OrderFormId, actor);
 		}
 		public virtual Task<IEnumerable<IOrderAddress>> SaveOrderAddressesAsync(Guid applicationId, OrderId orderId, IEnumerable<IOrderAddress> orderAddresses, RequestUser actor)
@@ -996,7 +996,7 @@ namespace GALREVAN.OrderService.Business
 
 						if (orderFormPaymentsIdsExist.Any())
 						{
-							await this._orderAddressRepository.DeleteAsync(applicationId, orderFormPaymentsIdsExist, actor.UserId);
+							await this._orderPaymentRepository.DeleteAsync(applicationId, orderFormPaymentsIdsExist, actor.UserId);
 						}
 					}
 				}
