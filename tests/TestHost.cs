@@ -43,14 +43,16 @@ namespace GALREVAN.OrderService.Tests
             services.AddHttpContextAccessor();
             services.AddSingleton<IWebHostEnvironment>(new TestWebHostEnvironment(Path.Combine(AppContext.BaseDirectory, "wwwroot")));
             services.AddScoped<ILoggingService, LoggingService>();
+            var hostServices = services.Count;
             services.RegisterOrderServiceComponents(configuration);
-            Services = services;
+            Registered = services.Skip(hostServices).ToList();
             Provider = services.BuildServiceProvider();
             Scope = Provider.CreateScope();
             Get<OrderServiceDbContext>().Database.EnsureCreated();
         }
 
-        public IServiceCollection Services { get; }
+        /// <summary>What RegisterOrderServiceComponents added to the host's services.</summary>
+        public List<ServiceDescriptor> Registered { get; }
 
         public T Get<T>() => Scope.ServiceProvider.GetRequiredService<T>();
 

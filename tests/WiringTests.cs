@@ -14,9 +14,8 @@ namespace GALREVAN.OrderService.Tests
         public void EveryRegisteredServiceResolves()
         {
             using var host = new TestHost();
-            var registered = host.Services.Where(x => x.ServiceType.Namespace?.StartsWith("GALREVAN.OrderService") == true).ToList();
-            Assert.Contains(registered, x => x.ServiceType == typeof(IOrderService));
-            foreach (var descriptor in registered)
+            Assert.Contains(host.Registered, x => x.ServiceType == typeof(IOrderService));
+            foreach (var descriptor in host.Registered.Where(x => !x.ServiceType.IsGenericTypeDefinition))
             {
                 Assert.NotNull(host.Scope.ServiceProvider.GetRequiredService(descriptor.ServiceType));
             }
