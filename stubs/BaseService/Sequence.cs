@@ -11,7 +11,6 @@ namespace GALREVAN.BaseService.Business.Sequence.Models
 {
     public class SequenceResponseModel
     {
-        public long Number { get; set; }
         public string Value { get; set; }
     }
 }
@@ -49,7 +48,7 @@ namespace GALREVAN.BaseService.Business.Sequence
                 file.SetLength(0);
                 await JsonSerializer.SerializeAsync(file, numbers);
                 var number = numbers[key];
-                return new SequenceResponseModel { Number = number, Value = (withPrefix ? code : string.Empty) + number.ToString("D6") };
+                return new SequenceResponseModel { Value = (withPrefix ? code : string.Empty) + number.ToString("D6") };
             }
             finally
             {
