@@ -29,7 +29,7 @@ namespace GALREVAN.OrderService.Business
 				var form = orderGroup.GetOrCreateFirstForm("Default");
 				var payments = form.Payments;
 				// 先判断是否需要处理订单状态
-				if (!payments.Any()) { return; }
+				if (!payments.Any()) { continue; }
 				// 订单已支付
 				if (form.CapturedPaymentTotal == form.Total)
 				{
@@ -37,20 +37,20 @@ namespace GALREVAN.OrderService.Business
 					if (payments.Any(x => x.StatusEnumObj == PaymentStatusEnum.Captured))
 					{
 						UpdateOrderStatus(orderGroup, OrderStatusEnum.Completed);
-						return;
+						continue;
 					}
 				}
                 //订单部分支付金额处理
 				if (payments.Where(x => x.StatusEnumObj == PaymentStatusEnum.PartiallyCaptured).Any())
 				{
 					UpdateOrderStatus(orderGroup, OrderStatusEnum.Cancelled);
-					return;
+					continue;
 				}
                 //订单待支付处理
 				if (payments.Where(x => x.StatusEnumObj < PaymentStatusEnum.PartiallyCaptured).Any())
 				{
 					UpdateOrderStatus(orderGroup, OrderStatusEnum.AwaitingPayment);
-					return;
+					continue;
 				}
 			}
 

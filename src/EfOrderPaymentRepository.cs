@@ -225,9 +225,9 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 			{
 				curData.BillingAddressId = orderPayment.BillingAddressId;
 			}
-			if (!string.IsNullOrEmpty(orderPayment.Description))
+			if (!string.IsNullOrEmpty(orderPayment.CustomerId))
 			{
-				curData.Description = orderPayment.Description;
+				curData.CustomerId = orderPayment.CustomerId;
 			}
 			if (!string.IsNullOrEmpty(orderPayment.PaymentDescriptionStatus))
 			{
@@ -264,6 +264,14 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 			if (!string.IsNullOrEmpty(orderPayment.TransactionId))
 			{
 				curData.TransactionId = orderPayment.TransactionId;
+			}
+			if (orderPayment.Amount.HasValue)
+			{
+				curData.Amount = (decimal)orderPayment.Amount.Value;
+			}
+			if (!string.IsNullOrEmpty(orderPayment.InvoiceNumber))
+			{
+				curData.InvoiceNumber = orderPayment.InvoiceNumber;
 			}
 			if (orderPayment.PaymentType.HasValue)
 			{

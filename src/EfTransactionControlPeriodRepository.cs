@@ -287,8 +287,7 @@ namespace GALREVAN.OrderService.Business
                     dbPeriodModel.IsAllowToDownloadFile = period.IsAllowToDownloadFile;
                 }
 
-                // Unlike SaveAsync, this update path does not remove the cache entry, so FindAsync
-                // may return the older cached period.
+                InvalidCache(dbPeriodModel.Id);
                 if (createNew)
                 {
                     dbPeriodModel.CreateTracking(actorId);
@@ -315,6 +314,7 @@ namespace GALREVAN.OrderService.Business
             // rows are returned.
             var res = await _dataContext.TransactionControlPeriods.Where(x => x.ApplicationId == applicationId && ids.Contains(x.Id)).ToListAsync();
             _dataContext.TransactionControlPeriods.RemoveRange(res);
+            res.ForEach(x => InvalidCache(x.Id));
             await _dataContext.SaveChangesAsync();
             return res;
         }

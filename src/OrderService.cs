@@ -395,6 +395,12 @@ namespace GALREVAN.OrderService.Business
 				await beforeSaveInterceptor.Intercept(order, actor);
 			}
 
+			foreach (var orderForm in orderForms)
+			{
+				orderForm.ApplicationId = applicationId;
+				orderForm.OrderId = order.Id;
+			}
+
 			var entities = _orderFormFactory.ConvertIOrderFormToOrderForm(orderForms);
 			var res = await this.SaveOrderForms(applicationId, orderId, entities, deleteExistForms, actor);
 			InvalidCache(applicationId, (OrderId)order.Id);

@@ -52,7 +52,8 @@ namespace GALREVAN.OrderService.Tests
             var order = Order(Form("Other"), form);
             order.OrderFormEntities.First().PaymentEntities = new List<OrderPayment> { Payment(PaymentStatusEnum.Pending, 1) };
 
-            await host.Get<IOrderStatusCalculator>().CalculateOrderStatus(order);
+            // An order without payments ahead of it in the list must not stop the pass.
+            await host.Get<IOrderStatusCalculator>().CalculateOrderStatus(new[] { Order(Form("Default")), order });
 
             Assert.Equal(expected, order.StatusEnumObj);
         }

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using GALREVAN.Framework.Business;
 using GALREVAN.OrderService.Business;
 using GALREVAN.OrderService.Entities.Interfaces;
 using Xunit;
@@ -82,13 +83,15 @@ namespace GALREVAN.OrderService.Tests
         {
             using var host = new TestHost();
             var carts = host.Get<ICartService>();
-            var cart = await carts.GetCart(App, host.User);
-            var form = new OrderForm { ApplicationId = App, OrderId = cart.Id, Name = "Returns", Type = "Returns" };
-            form.LineItemEntities = new List<OrderLineItem> { Item("R", 1) };
+            var other = new RequestUser { UserId = Guid.NewGuid(), UserName = "binh", FullName = "Tran Thi Binh" };
+            OrderForm NewForm() => new() { Name = "Returns", Type = "Returns", LineItemEntities = new List<OrderLineItem> { Item("R", 1) } };
 
-            cart = await carts.SaveFormToCartAsync(App, "Cart", form, host.User);
+            await carts.SaveFormToCartAsync(App, "Cart", NewForm(), host.User);
+            var otherCart = await carts.SaveFormToCartAsync(App, "Cart", NewForm(), other);
+            var cart = await carts.GetCart(App, host.User);
             var saved = cart.OrderForms.Single(x => x.Type == "Returns");
             Assert.Equal("R", Assert.Single(saved.LineItems).ItemId);
+            Assert.NotEqual(saved.OrderFormId, otherCart.OrderForms.Single(x => x.Type == "Returns").OrderFormId);
 
             cart = await carts.RemoveFormFromCartAsync(App, "Cart", "Returns", host.User);
             Assert.DoesNotContain(cart.OrderForms, x => x.Type == "Returns");

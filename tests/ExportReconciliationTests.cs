@@ -49,7 +49,8 @@ namespace GALREVAN.OrderService.Tests
             using var host = new TestHost();
             var payments = await SavePaymentsAsync(host,
                 ("TX-1", 100000, PaymentStatusEnum.Success, Day),
-                ("TX-2", 50000, PaymentStatusEnum.Failed, Day));
+                ("TX-2", 50000, PaymentStatusEnum.Failed, Day),
+                ("TX-3", 70000, PaymentStatusEnum.Success, Day));
             var period = Guid.NewGuid();
             var agreeing = RecordOf(payments[0], period);
             agreeing.SubmittedTime = Day.AddHours(2);
@@ -66,10 +67,13 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(new[] { "", "Thông tin đối soát", "TX-1", "HD-TX-1", host.User.FullName, "Thanh toan TX-1", "100000", LocalTime(Day.AddHours(2)), "Đã thanh toán", "" }, Row(sheet, 4, 10));
             Assert.Equal(new[] { "TX-2", "Thông tin thanh toán", "TX-2", "HD-TX-2", host.User.FullName, "Thanh toan TX-2", "50000", LocalTime(Day), "Thanh toán thất bại", "Lệch thanh toán" }, Row(sheet, 5, 10));
             Assert.Equal(new[] { "", "Thông tin đối soát", "TX-2", "HD-TX-2", host.User.FullName, "Hoan tien", "40000", LocalTime(Day), "Thanh toán thất bại", "" }, Row(sheet, 6, 10));
-            Assert.True(sheet.Row(7).IsEmpty());
-            Assert.Equal(new[] { "A3:A4", "A5:A6", "J3:J4", "J5:J6" }, sheet.MergedRanges.Select(x => x.RangeAddress.ToString()).OrderBy(x => x));
+            // TX-3 has no record yet: its record row stays empty and the pair shows the mismatch.
+            Assert.Equal(new[] { "", "Thông tin đối soát", "", "", "", "", "", "", "", "" }, Row(sheet, 8, 10));
+            Assert.Equal("Lệch thanh toán", sheet.Cell("J7").GetString());
+            Assert.True(sheet.Row(9).IsEmpty());
+            Assert.Equal(new[] { "A3:A4", "A5:A6", "A7:A8", "J3:J4", "J5:J6", "J7:J8" }, sheet.MergedRanges.Select(x => x.RangeAddress.ToString()).OrderBy(x => x));
             // Columns C to J: G green, R red; the time matches by day only.
-            Assert.Equal(new[] { "GGGGGGGG", "GGGGGGGG", "GGGRRGGR", "GGGRRGGR" }, Enumerable.Range(3, 4).Select(row => Colours(sheet, row)));
+            Assert.Equal(new[] { "GGGGGGGG", "GGGGGGGG", "GGGRRGGR", "GGGRRGGR", "RRRRRRRR", "RRRRRRRR" }, Enumerable.Range(3, 6).Select(row => Colours(sheet, row)));
         }
 
         [Fact]
@@ -130,7 +134,9 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(new[] { ("Ky 06/2024", 2, true), ("Ky 08/2024", 0, false) }, patched.Select(x => (x.Name, x.Status, x.IsCompletedUploadFile)));
             Assert.Equal("Ky 05/2024 (sua)", (await InRequest(host, x => x.FindAsync(App, may.Id))).Name);
 
+            Assert.Equal("Ky 07/2024", (await InRequest(host, x => x.FindAsync(App, july.Id))).Name);
             Assert.Single(await InRequest(host, x => x.DeleteAsync(App, new[] { july.Id, Guid.NewGuid() }, actor)));
+            Assert.Null(await InRequest(host, x => x.FindAsync(App, july.Id)));
             var all = await InRequest(host, x => x.GetAllAsync(App, new() { Type = "VNPAY" }));
             // Newest modification first when no sort is given.
             Assert.Equal(new[] { "Ky 06/2024", "Ky 05/2024 (sua)" }, all.Content.Select(x => x.Name));

@@ -168,8 +168,8 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(999, Assert.Single(await service.PatchUpdateOrderFormAsync(App, id, new[] { new OrderFormPatchUpdateModel { OrderFormId = form.OrderFormId, Total = 999 } }, host.User)).Total);
             Assert.Equal(7, Assert.Single(await service.PatchUpdateOrderLineItemAsync(App, id, new[] { new OrderLineItemPatchUpdateModel { LineItemId = form.LineItems.Single().LineItemId, Quantity = 7 } }, host.User)).Quantity);
             Assert.Equal("Patched st", Assert.Single(await service.PatchUpdateOrderAddressesByOrderAsync(App, id, new[] { new OrderAddressPatchUpdateModel { OrderAddressId = order.Addresses.Single().OrderAddressId, Line1 = "Patched st" } }, host.User)).Line1);
-            var payment = Assert.Single(await service.PatchUpdateOrderPaymentsByOrderAsync(App, id, new[] { new OrderPaymentPatchUpdateModel { PaymentId = form.Payments.Single().PaymentId, Description = "patched" } }, host.User));
-            Assert.Equal(("patched", 200m), (payment.Description, payment.Amount));
+            var payment = Assert.Single(await service.PatchUpdateOrderPaymentsByOrderAsync(App, id, new[] { new OrderPaymentPatchUpdateModel { PaymentId = form.Payments.Single().PaymentId, Description = "patched", Amount = 190, InvoiceNumber = "INV-B", CustomerId = "C-B" } }, host.User));
+            Assert.Equal(("patched", 190m, "INV-B", "C-B"), (payment.Description, payment.Amount, payment.InvoiceNumber, payment.CustomerId));
             Assert.Equal("OrderNotFound", (await Assert.ThrowsAsync<ArgumentException>(() =>
                 service.PatchUpdateAsync(App, new OrderPatchRequestModel { Id = Guid.NewGuid(), Type = "Order" }, host.User))).Message);
         }

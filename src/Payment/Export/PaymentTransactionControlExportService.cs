@@ -178,7 +178,10 @@ public class PaymentTransactionControlExportService : IPaymentTransactionControl
                         worksheet.Range["F" + (index + indexNextRow)].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignLeft;
                         worksheet.Range["F" + (index + indexNextRow)].CellStyle.Font.Color = item?.AutoCheckMatchResult?.DescriptionMatch == true ? ExcelKnownColors.Green : ExcelKnownColors.Red;
 
-                        worksheet.Range["G" + (index + indexNextRow)].Number = (double)item?.TransactionControl?.Amount;
+                        if (item?.TransactionControl?.Amount != null)
+                        {
+                            worksheet.Range["G" + (index + indexNextRow)].Number = (double)item.TransactionControl.Amount;
+                        }
                         worksheet.Range["G" + (index + indexNextRow)].NumberFormat = "#,##0";
                         worksheet.Range["G" + (index + indexNextRow)].CellStyle.Borders[ExcelBordersIndex.EdgeTop].LineStyle = ExcelLineStyle.Thin;
                         worksheet.Range["G" + (index + indexNextRow)].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
@@ -189,7 +192,7 @@ public class PaymentTransactionControlExportService : IPaymentTransactionControl
                         worksheet.Range["H" + (index + indexNextRow)].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
                         worksheet.Range["H" + (index + indexNextRow)].CellStyle.Font.Color = item?.AutoCheckMatchResult?.SubmittedTimeMatch == true ? ExcelKnownColors.Green : ExcelKnownColors.Red;
 
-                        worksheet.Range["I" + (index + indexNextRow)].Text = TranslatePaymentStatusToVietnamese(item.TransactionControl.StatusEnumObj);
+                        worksheet.Range["I" + (index + indexNextRow)].Text = item?.TransactionControl == null ? string.Empty : TranslatePaymentStatusToVietnamese(item.TransactionControl.StatusEnumObj);
                         worksheet.Range["I" + (index + indexNextRow)].CellStyle = styleRow;
                         worksheet.Range["I" + (index + indexNextRow)].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
                         worksheet.Range["I" + (index + indexNextRow)].CellStyle.Font.Color = item?.AutoCheckMatchResult?.StatusEnumObjMatch == true ? ExcelKnownColors.Green : ExcelKnownColors.Red;
