@@ -46,9 +46,6 @@ namespace GALREVAN.OrderService.Entities
         public TransactionTypeEnum TransactionTypeObj { get; set; }
 
         [NotMapped]
-        public List<MetadataValue> MetadataObjs { get => JsonColumn.Read<List<MetadataValue>>(Metadata); set => Metadata = JsonColumn.Write(value); }
-
-        [NotMapped]
         public List<MetadataValue> MetadataContentObjs { get => JsonColumn.Read<List<MetadataValue>>(MetadataContent); set => MetadataContent = JsonColumn.Write(value); }
     }
 }

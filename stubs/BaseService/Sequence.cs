@@ -38,8 +38,7 @@ namespace GALREVAN.BaseService.Business.Sequence
             await Lock.WaitAsync();
             try
             {
-                // The file stays locked from read to write, so other processes wait their turn.
-                using var file = await OpenExclusiveAsync();
+                using var file = new FileStream(_filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 var numbers = file.Length == 0
                     ? new Dictionary<string, long>()
                     : await JsonSerializer.DeserializeAsync<Dictionary<string, long>>(file);
@@ -53,21 +52,6 @@ namespace GALREVAN.BaseService.Business.Sequence
             finally
             {
                 Lock.Release();
-            }
-        }
-
-        private async Task<FileStream> OpenExclusiveAsync()
-        {
-            for (var attempt = 0; ; attempt++)
-            {
-                try
-                {
-                    return new FileStream(_filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                }
-                catch (IOException) when (attempt < 100)
-                {
-                    await Task.Delay(50);
-                }
             }
         }
     }

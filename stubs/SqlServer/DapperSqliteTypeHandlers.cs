@@ -9,15 +9,18 @@ namespace Stubs.SqlServer;
 
 internal static class DapperSqliteTypeHandlers
 {
-    static DapperSqliteTypeHandlers()
-    {
-        // Dapper registers the handler for Guid? too.
-        SqlMapper.AddTypeHandler(new GuidHandler());
-    }
+    private static bool _registered;
 
-    /// <summary>Registers the handler; the static constructor runs once, whichever thread calls first.</summary>
+    /// <summary>
+    /// Registers the handler, once; Dapper registers it for Guid? too.
+    /// </summary>
     public static void Register()
     {
+        if (!_registered)
+        {
+            _registered = true;
+            SqlMapper.AddTypeHandler(new GuidHandler());
+        }
     }
 
     private sealed class GuidHandler : SqlMapper.TypeHandler<Guid>

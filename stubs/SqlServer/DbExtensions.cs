@@ -12,7 +12,6 @@ public static class DbExtensions
     /// <summary>Opens the connection when it is closed; an open connection is left as it is.</summary>
     public static void OpenConnectionIfNeeded(this DbConnection connection)
     {
-        ArgumentNullException.ThrowIfNull(connection);
         if (connection.State == ConnectionState.Closed)
         {
             connection.Open();
@@ -22,7 +21,6 @@ public static class DbExtensions
     /// <summary>One SqlParameter per entry, named by its key; a null value is sent as DBNull.</summary>
     public static SqlParameter[] ConvertToSqlParameters(this IDictionary<string, object> parameters)
     {
-        ArgumentNullException.ThrowIfNull(parameters);
         return parameters.Select(p => new SqlParameter(p.Key, p.Value ?? DBNull.Value)).ToArray();
     }
 }

@@ -53,12 +53,7 @@ internal sealed class SqlServerCommand : DbCommand
         get => _connection;
         set
         {
-            _connection = value switch
-            {
-                null => null,
-                SqlServerConnection connection => connection,
-                _ => throw new ArgumentException($"A {value.GetType().Name} cannot run a SqlServerCommand.", nameof(value)),
-            };
+            _connection = (SqlServerConnection)value;
             _inner.Connection = _connection?.Inner;
         }
     }
@@ -70,12 +65,7 @@ internal sealed class SqlServerCommand : DbCommand
         get => _transaction;
         set
         {
-            _inner.Transaction = value switch
-            {
-                null => null,
-                SqlServerTransaction transaction => transaction.Inner,
-                _ => throw new ArgumentException($"A {value.GetType().Name} cannot run a SqlServerCommand.", nameof(value)),
-            };
+            _inner.Transaction = ((SqlServerTransaction)value)?.Inner;
             _transaction = value;
         }
     }

@@ -73,17 +73,9 @@ internal sealed class SqlServerTransaction : DbTransaction
 
     protected override DbConnection DbConnection => _connection;
 
-    public override bool SupportsSavepoints => Inner.SupportsSavepoints;
-
     public override void Commit() => Inner.Commit();
 
     public override void Rollback() => Inner.Rollback();
-
-    public override void Save(string savepointName) => Inner.Save(savepointName);
-
-    public override void Rollback(string savepointName) => Inner.Rollback(savepointName);
-
-    public override void Release(string savepointName) => Inner.Release(savepointName);
 
     protected override void Dispose(bool disposing)
     {

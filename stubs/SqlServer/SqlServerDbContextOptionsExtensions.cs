@@ -18,7 +18,6 @@ public static class SqlServerDbContextOptionsExtensions
     /// </summary>
     public static DbContextOptionsBuilder UseSqlServer(this DbContextOptionsBuilder optionsBuilder, string connectionString)
     {
-        ArgumentNullException.ThrowIfNull(optionsBuilder);
         DapperSqliteTypeHandlers.Register();
 
         optionsBuilder.UseSqlite(connectionString);

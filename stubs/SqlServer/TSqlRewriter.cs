@@ -19,10 +19,7 @@ internal static class TSqlRewriter
     private static readonly Regex Parameter = new(@"(?<![\w@])@(\w+)", RegexOptions.Compiled);
 
     private static readonly Regex OutputDeleted = new(
-        @"\bOUTPUT\s+(deleted\.(?:\*|[\w\[\]]+)(?:\s*,\s*deleted\.[\w\[\]]+)*)",
-        RegexOptions.Compiled | RegexOptions.IgnoreCase);
-
-    private static readonly Regex DeletedPrefix = new(@"\bdeleted\.", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        @"\bOUTPUT\s+deleted\.\*\s*([^;]*)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
     /// <param name="sql">The SQL as given.</param>
     /// <param name="parameterNames">The supplied parameters' names, without prefix.</param>
@@ -34,7 +31,6 @@ internal static class TSqlRewriter
         }
 
         var result = new StringBuilder(sql.Length + 16);
-        string returning = null;
         var pieces = Literal.Split(sql);
         for (int i = 0; i < pieces.Length; i++)
         {
@@ -43,15 +39,10 @@ internal static class TSqlRewriter
             {
                 piece = DboPrefix.Replace(piece, string.Empty);
                 piece = Parameter.Replace(piece, m => "@" + MatchName(m.Groups[1].Value, parameterNames));
-                piece = MoveOutputToReturning(piece, ref returning);
+                piece = OutputDeleted.Replace(piece, "$1 RETURNING *");
             }
 
             result.Append(piece);
-        }
-
-        if (returning != null)
-        {
-            result.Append(returning);
         }
 
         return result.ToString();
@@ -74,45 +65,5 @@ internal static class TSqlRewriter
         }
 
         return caseless ?? name;
-    }
-
-    /// <summary>
-    /// Removes "OUTPUT deleted.x" from the code and puts " RETURNING x" at the end of its statement:
-    /// before the next ';' in this piece of code or a later one, or else at the end of the SQL.
-    /// <paramref name="returning"/> carries a clause still waiting for its statement's end.
-    /// </summary>
-    private static string MoveOutputToReturning(string code, ref string returning)
-    {
-        var result = new StringBuilder(code.Length + 16);
-        var position = 0;
-        while (true)
-        {
-            if (returning == null)
-            {
-                var output = OutputDeleted.Match(code, position);
-                if (!output.Success)
-                {
-                    break;
-                }
-
-                result.Append(code, position, output.Index - position);
-                returning = " RETURNING " + DeletedPrefix.Replace(output.Groups[1].Value, string.Empty);
-                position = output.Index + output.Length;
-            }
-            else
-            {
-                var end = code.IndexOf(';', position);
-                if (end < 0)
-                {
-                    break;
-                }
-
-                result.Append(code, position, end - position).Append(returning);
-                returning = null;
-                position = end;
-            }
-        }
-
-        return result.Append(code, position, code.Length - position).ToString();
     }
 }

@@ -22,35 +22,29 @@ public sealed class ExcelEngine : IDisposable
 internal sealed class ExcelApplication : IApplication, IWorkbooks
 {
     private readonly List<XLWorkbook> _opened = new List<XLWorkbook>();
-    private ExcelVersion _defaultVersion = ExcelVersion.Xlsx;
-
+    /// <summary>
+    /// Xlsx, the only format there is here.
+    /// </summary>
     public ExcelVersion DefaultVersion
     {
-        set => _defaultVersion = value;
+        set { }
     }
 
     public IWorkbooks Workbooks => this;
 
     public IWorkbook Open(Stream stream)
     {
-        ArgumentNullException.ThrowIfNull(stream);
         var workbook = new XLWorkbook(stream);
-        lock (_opened)
-        {
-            _opened.Add(workbook);
-        }
-        return new ExcelWorkbook(workbook, _defaultVersion);
+        _opened.Add(workbook);
+        return new ExcelWorkbook(workbook);
     }
 
     internal void CloseAll()
     {
-        lock (_opened)
+        foreach (var workbook in _opened)
         {
-            foreach (var workbook in _opened)
-            {
-                workbook.Dispose();
-            }
-            _opened.Clear();
+            workbook.Dispose();
         }
+        _opened.Clear();
     }
 }

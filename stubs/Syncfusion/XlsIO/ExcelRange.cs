@@ -14,14 +14,7 @@ internal sealed class ExcelRange : IRange
         _range = range;
     }
 
-    public IRange this[string address]
-    {
-        get
-        {
-            ArgumentException.ThrowIfNullOrEmpty(address);
-            return new ExcelRange(_range.Worksheet.Range(address));
-        }
-    }
+    public IRange this[string address] => new ExcelRange(_range.Worksheet.Range(address));
 
     public string Text
     {
@@ -42,11 +35,7 @@ internal sealed class ExcelRange : IRange
     public IStyle CellStyle
     {
         get => new ExcelStyle(_range.Style);
-        set
-        {
-            ArgumentNullException.ThrowIfNull(value);
-            _range.Style = ((ExcelStyle)value).XLStyle;
-        }
+        set => _range.Style = ((ExcelStyle)value).XLStyle;
     }
 
     public void Merge()

@@ -121,8 +121,6 @@ internal sealed class ExcelBorder : IBorder
                 case ExcelBordersIndex.EdgeBottom:
                     _border.BottomBorder = line;
                     break;
-                default:
-                    throw new InvalidOperationException($"Unknown border edge {_edge}.");
             }
         }
     }
