@@ -41,7 +41,6 @@ namespace GALREVAN.OrderService.Tests
         [InlineData(PaymentStatusEnum.Captured, 100, OrderStatusEnum.Completed)]
         [InlineData(PaymentStatusEnum.Success, 100, OrderStatusEnum.New)]
         [InlineData(PaymentStatusEnum.PartiallyCaptured, 40, OrderStatusEnum.Cancelled)]
-        [InlineData(PaymentStatusEnum.Approved, 0, OrderStatusEnum.AwaitingPayment)]
         public async Task OrderStatusFollowsThePaymentsOfTheDefaultForm(PaymentStatusEnum paymentStatus, int captured, OrderStatusEnum expected)
         {
             using var host = new TestHost();

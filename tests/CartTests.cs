@@ -98,7 +98,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task CustomerAddressKeepsItsIdAndTheCartPointsAtIt()
+        public async Task CustomerAndSupplierAddressesKeepTheirIdsAndTheCartPointsAtThem()
         {
             using var host = new TestHost();
             var carts = host.Get<ICartService>();
@@ -113,6 +113,12 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(first.OrderAddressId, second.OrderAddressId);
             Assert.Equal(second.OrderAddressId.ToString(), cart.CustomerAddressId);
             Assert.Equal("2 Le Loi", Assert.Single(cart.Addresses).Line1);
+
+            var supplier = await carts.UpdateSupplierAddressCartAsync(App, new OrderAddress { Name = "Shop", Line1 = "9 Hai Ba Trung" }, host.User);
+            cart = await carts.GetCart(App, host.User);
+            Assert.NotEqual(second.OrderAddressId, supplier.OrderAddressId);
+            Assert.Equal((supplier.OrderAddressId.ToString(), second.OrderAddressId.ToString()), (cart.SupplierAddressId, cart.CustomerAddressId));
+            Assert.Equal(new[] { "2 Le Loi", "9 Hai Ba Trung" }, cart.Addresses.Select(x => x.Line1).OrderBy(x => x));
         }
 
         [Fact]

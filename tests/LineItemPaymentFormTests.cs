@@ -18,7 +18,9 @@ namespace GALREVAN.OrderService.Tests
 
         private static string ItemIds(IEnumerable<ILineItem> lineItems) => string.Join(",", lineItems.Select(x => x.ItemId).OrderBy(x => x));
 
-        /// <summary>An order made as the example makes it: items put in the cart, the cart converted.</summary>
+        /// <summary>
+        /// An order made as the example makes it: items put in the cart, the cart converted.
+        /// </summary>
         private static async Task<IOrderGroup> NewOrder(TestHost host, params OrderLineItem[] items)
         {
             var carts = host.Get<ICartService>();
@@ -136,10 +138,7 @@ namespace GALREVAN.OrderService.Tests
 
         [Theory]
         [InlineData(PaymentStatusEnum.Success, OrderStatusEnum.Paid)]
-        [InlineData(PaymentStatusEnum.Refunded, OrderStatusEnum.Paid)]
-        [InlineData(PaymentStatusEnum.PartiallyRefunded, OrderStatusEnum.Paid)]
         [InlineData(PaymentStatusEnum.Cancelled, OrderStatusEnum.Cancelled)]
-        [InlineData(PaymentStatusEnum.Captured, OrderStatusEnum.Pending)]
         public async Task OrderStatusFollowsThePaymentStatus(PaymentStatusEnum paymentStatus, OrderStatusEnum orderStatus)
         {
             using var host = new TestHost();

@@ -57,7 +57,9 @@ namespace GALREVAN.OrderService.Tests
         }
     }
 
-    /// <summary>J10: querying orders, and the filters, paging and sorting it rests on.</summary>
+    /// <summary>
+    /// J10: querying orders, and the filters, paging and sorting it rests on.
+    /// </summary>
     public class OrderQueryTests : IClassFixture<OrderQueryFixture>
     {
         private static readonly Guid App = TestHost.ApplicationId;

@@ -51,7 +51,9 @@ namespace GALREVAN.OrderService.Tests
             Get<OrderServiceDbContext>().Database.EnsureCreated();
         }
 
-        /// <summary>What RegisterOrderServiceComponents added to the host's services.</summary>
+        /// <summary>
+        /// What RegisterOrderServiceComponents added to the host's services.
+        /// </summary>
         public List<ServiceDescriptor> Registered { get; }
 
         public T Get<T>() => Scope.ServiceProvider.GetRequiredService<T>();

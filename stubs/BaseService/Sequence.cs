@@ -19,7 +19,9 @@ namespace GALREVAN.BaseService.Business.Sequence
 {
     public interface ISequenceService
     {
-        /// <summary>The next number of the code; with withPrefix its Value starts with the code.</summary>
+        /// <summary>
+        /// The next number of the code; with withPrefix its Value starts with the code.
+        /// </summary>
         Task<SequenceResponseModel> GetNextSequenceByCode(Guid applicationId, string code, bool withPrefix);
     }
 

@@ -10,7 +10,9 @@ namespace GALREVAN.Framework.Business
 {
     public static class QueryUtils
     {
-        /// <summary>Turns "-Name,Type" into "Name desc,Type asc".</summary>
+        /// <summary>
+        /// Turns "-Name,Type" into "Name desc,Type asc".
+        /// </summary>
         public static string FormatSortInput(this string sort)
         {
             if (string.IsNullOrWhiteSpace(sort))
@@ -22,7 +24,9 @@ namespace GALREVAN.Framework.Business
         }
     }
 
-    /// <summary>The user a request acts for.</summary>
+    /// <summary>
+    /// The user a request acts for.
+    /// </summary>
     public class RequestUser
     {
         public Guid UserId { get; set; }
@@ -33,19 +37,25 @@ namespace GALREVAN.Framework.Business
 
 namespace GALREVAN.Framework.Common
 {
-    /// <summary>Paging, sorting and text search input of a list query.</summary>
+    /// <summary>
+    /// Paging, sorting and text search input of a list query.
+    /// </summary>
     public class PaginationRequest
     {
         public int? CurrentPage { get; set; }
         public int? PageSize { get; set; }
-        /// <summary>Comma-separated field names, each with a leading "-" for descending.</summary>
+        /// <summary>
+        /// Comma-separated field names, each with a leading "-" for descending.
+        /// </summary>
         public string Sort { get; set; }
         public string FullTextSearch { get; set; }
         public List<string> ListTextSearch { get; set; }
         public IEnumerable<Guid> ListId { get; set; }
     }
 
-    /// <summary>One page of a list, with the total count of the whole list.</summary>
+    /// <summary>
+    /// One page of a list, with the total count of the whole list.
+    /// </summary>
     public class Pagination<T>
     {
         public Pagination(int totalRecords, int currentPage, int pageSize)
@@ -70,7 +80,9 @@ namespace GALREVAN.Framework.Common
 
     public static class GuidUtils
     {
-        /// <summary>The same text always gives the same Guid (the MD5 hash of its UTF-8 bytes).</summary>
+        /// <summary>
+        /// The same text always gives the same Guid (the MD5 hash of its UTF-8 bytes).
+        /// </summary>
         public static Guid GenerateGuidFromString(string text)
         {
             return new Guid(MD5.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty)));
@@ -79,7 +91,9 @@ namespace GALREVAN.Framework.Common
 
     public static class LinqExtensions
     {
-        /// <summary>Runs the selector on each item in turn (one at a time, as a DbContext needs).</summary>
+        /// <summary>
+        /// Runs the selector on each item in turn (one at a time, as a DbContext needs).
+        /// </summary>
         public static async Task<IEnumerable<TResult>> SelectAsync<T, TResult>(this IEnumerable<T> source, Func<T, Task<TResult>> selector)
         {
             var result = new List<TResult>();
@@ -95,7 +109,9 @@ namespace GALREVAN.Framework.Common
     {
         private static readonly ConcurrentDictionary<(Type, Type), IMapper> Mappers = new();
 
-        /// <summary>Copies the members of the same name onto a new TDestination; null gives default.</summary>
+        /// <summary>
+        /// Copies the members of the same name onto a new TDestination; null gives default.
+        /// </summary>
         public static TDestination AutoMap<TSource, TDestination>(this TSource source)
         {
             if (source == null)

@@ -3,7 +3,9 @@
 
 namespace GALREVAN.Framework.Entities
 {
-    /// <summary>An entity that belongs to an application, with creation and update tracking.</summary>
+    /// <summary>
+    /// An entity that belongs to an application, with creation and update tracking.
+    /// </summary>
     public abstract class BaseApplicationEntity
     {
         public Guid ApplicationId { get; set; }
@@ -25,7 +27,9 @@ namespace GALREVAN.Framework.Entities
         }
     }
 
-    /// <summary>An application entity; the base of the order model.</summary>
+    /// <summary>
+    /// An application entity; the base of the order model.
+    /// </summary>
     public abstract class BaseEntity : BaseApplicationEntity
     {
     }
@@ -33,7 +37,9 @@ namespace GALREVAN.Framework.Entities
 
 namespace GALREVAN.Framework.Entities.Enums
 {
-    /// <summary>A generic record status, stored as a number.</summary>
+    /// <summary>
+    /// A generic record status, stored as a number.
+    /// </summary>
     public enum StatusEnum
     {
     }
@@ -41,19 +47,25 @@ namespace GALREVAN.Framework.Entities.Enums
 
 namespace GALREVAN.Framework.Entities.Metadata
 {
-    /// <summary>One metadata field: its name and its value as text.</summary>
+    /// <summary>
+    /// One metadata field: its name and its value as text.
+    /// </summary>
     public class MetadataValue
     {
         public string FieldName { get; set; }
         public string FieldValues { get; set; }
     }
 
-    /// <summary>A label attached to an order.</summary>
+    /// <summary>
+    /// A label attached to an order.
+    /// </summary>
     public class LabelsObj
     {
     }
 
-    /// <summary>An object that carries content metadata.</summary>
+    /// <summary>
+    /// An object that carries content metadata.
+    /// </summary>
     public interface IMetadataContentObjs
     {
         List<MetadataValue> MetadataContentObjs { get; set; }
@@ -64,7 +76,9 @@ namespace GALREVAN.Framework.Entities.Metadata.Extensions
 {
     public static class MetadataExtensions
     {
-        /// <summary>The value of the named content metadata field, or null when it is absent.</summary>
+        /// <summary>
+        /// The value of the named content metadata field, or null when it is absent.
+        /// </summary>
         public static string GetMetadataValue(this IMetadataContentObjs obj, string fieldName)
         {
             return obj?.MetadataContentObjs?.FirstOrDefault(x => x.FieldName == fieldName)?.FieldValues;

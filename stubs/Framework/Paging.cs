@@ -7,7 +7,9 @@ namespace GALREVAN.Framework.Common
 {
     public static class PagingExtensions
     {
-        /// <summary>One page of the query, sorted by a FormatSortInput string when one is given.</summary>
+        /// <summary>
+        /// One page of the query, sorted by a FormatSortInput string when one is given.
+        /// </summary>
         public static async Task<Pagination<T>> GetPagedAsync<T>(this IQueryable<T> query, int currentPage, int pageSize, string sort)
         {
             var total = await query.CountAsync();
@@ -15,7 +17,9 @@ namespace GALREVAN.Framework.Common
             return new Pagination<T>(content, total, currentPage, pageSize);
         }
 
-        /// <summary>Like GetPagedAsync, but the page holds only the entities' Id values.</summary>
+        /// <summary>
+        /// Like GetPagedAsync, but the page holds only the entities' Id values.
+        /// </summary>
         public static async Task<Pagination<Guid>> GetIdsPagedAsync<T>(this IQueryable<T> query, int currentPage, int pageSize, string sort)
         {
             var total = await query.CountAsync();

@@ -10,10 +10,14 @@ using GALREVAN.Framework.Logging.Models.Enums;
 
 namespace GALREVAN.Framework.Cache
 {
-    /// <summary>A cache of values by key.</summary>
+    /// <summary>
+    /// A cache of values by key.
+    /// </summary>
     public interface ICacheService
     {
-        /// <summary>The cached value, else the factory's result, which is kept unless it is null.</summary>
+        /// <summary>
+        /// The cached value, else the factory's result, which is kept unless it is null.
+        /// </summary>
         Task<T> GetOrCreate<T>(string key, Func<Task<T>> factory);
         Task Set<T>(string key, T value);
         void Remove(string key);
@@ -78,13 +82,17 @@ namespace GALREVAN.Framework.Logging.Models.Enums
 
 namespace GALREVAN.Framework.Logging
 {
-    /// <summary>Records what a user did to an entity.</summary>
+    /// <summary>
+    /// Records what a user did to an entity.
+    /// </summary>
     public interface ILoggingService
     {
         void TrackEvent(Guid applicationId, RequestUser actor, string module, ActionEvent action, string entityName, string entityId, string message);
     }
 
-    /// <summary>Writes the tracked events through Microsoft.Extensions.Logging.</summary>
+    /// <summary>
+    /// Writes the tracked events through Microsoft.Extensions.Logging.
+    /// </summary>
     public class LoggingService : ILoggingService
     {
         private readonly ILogger<LoggingService> _logger;
@@ -106,13 +114,17 @@ namespace GALREVAN.Framework.Configuration
 {
     public static class SettingExtensions
     {
-        /// <summary>The setting named name of type T: section "{T}:{name}"; null when absent.</summary>
+        /// <summary>
+        /// The setting named name of type T: section "{T}:{name}"; null when absent.
+        /// </summary>
         public static T GetSetting<T>(this IConfiguration configuration, string name)
         {
             return configuration.GetSection($"{typeof(T).Name}:{name}").Get<T>();
         }
 
-        /// <summary>The "Default" setting of type T.</summary>
+        /// <summary>
+        /// The "Default" setting of type T.
+        /// </summary>
         public static T GetDefaultSetting<T>(this IConfiguration configuration)
         {
             return configuration.GetSetting<T>("Default");
@@ -126,7 +138,9 @@ namespace GALREVAN.Framework.ApiUtils.Utils
     {
         public const string ApplicationIdHeader = "ApplicationId";
 
-        /// <summary>The application id of the request's ApplicationId header, or null.</summary>
+        /// <summary>
+        /// The application id of the request's ApplicationId header, or null.
+        /// </summary>
         public static Guid? GetApplicationId(HttpRequest request)
         {
             return Guid.TryParse(request.Headers[ApplicationIdHeader].ToString(), out var id) ? id : null;

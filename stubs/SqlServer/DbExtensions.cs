@@ -9,7 +9,9 @@ namespace GALREVAN.Framework.DB.Extensions;
 
 public static class DbExtensions
 {
-    /// <summary>Opens the connection when it is closed; an open connection is left as it is.</summary>
+    /// <summary>
+    /// Opens the connection when it is closed; an open connection is left as it is.
+    /// </summary>
     public static void OpenConnectionIfNeeded(this DbConnection connection)
     {
         if (connection.State == ConnectionState.Closed)
@@ -18,7 +20,9 @@ public static class DbExtensions
         }
     }
 
-    /// <summary>One SqlParameter per entry, named by its key; a null value is sent as DBNull.</summary>
+    /// <summary>
+    /// One SqlParameter per entry, named by its key; a null value is sent as DBNull.
+    /// </summary>
     public static SqlParameter[] ConvertToSqlParameters(this IDictionary<string, object> parameters)
     {
         return parameters.Select(p => new SqlParameter(p.Key, p.Value ?? DBNull.Value)).ToArray();

@@ -101,7 +101,9 @@ internal sealed class SqlServerCommand : DbCommand
         base.Dispose(disposing);
     }
 
-    /// <summary>Fills the SQLite command from this one: SQLite's SQL and a SqliteParameter per parameter.</summary>
+    /// <summary>
+    /// Fills the SQLite command from this one: SQLite's SQL and a SqliteParameter per parameter.
+    /// </summary>
     private SqliteCommand Ready()
     {
         var names = new List<string>(_parameters.Count);
@@ -124,6 +126,8 @@ internal sealed class SqlServerCommand : DbCommand
         _ => value,
     };
 
-    /// <summary>The text form of a Guid that EF Core's SQLite provider stores.</summary>
+    /// <summary>
+    /// The text form of a Guid that EF Core's SQLite provider stores.
+    /// </summary>
     private static string GuidText(Guid guid) => guid.ToString("D").ToUpperInvariant();
 }

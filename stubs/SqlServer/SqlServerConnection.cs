@@ -56,7 +56,9 @@ internal sealed class SqlServerConnection : DbConnection
     }
 }
 
-/// <summary>A SqliteTransaction that names the wrapping connection as its own.</summary>
+/// <summary>
+/// A SqliteTransaction that names the wrapping connection as its own.
+/// </summary>
 internal sealed class SqlServerTransaction : DbTransaction
 {
     private readonly SqlServerConnection _connection;

@@ -15,7 +15,9 @@ internal sealed class SqlServerParameterCollection : DbParameterCollection
 
     public override object SyncRoot => ((ICollection)_items).SyncRoot;
 
-    /// <summary>The name without its '@', ':' or '$' prefix.</summary>
+    /// <summary>
+    /// The name without its '@', ':' or '$' prefix.
+    /// </summary>
     public static string BareName(string parameterName) => parameterName?.TrimStart('@', ':', '$') ?? string.Empty;
 
     public override int Add(object value)

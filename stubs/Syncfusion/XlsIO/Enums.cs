@@ -4,7 +4,9 @@
 
 namespace Syncfusion.XlsIO;
 
-/// <summary>File format a workbook is saved in. ClosedXML writes xlsx only.</summary>
+/// <summary>
+/// File format a workbook is saved in. ClosedXML writes xlsx only.
+/// </summary>
 public enum ExcelVersion
 {
     Xlsx,
@@ -22,7 +24,9 @@ public enum ExcelVAlign
     VAlignCenter,
 }
 
-/// <summary>Which edge of each cell a border applies to.</summary>
+/// <summary>
+/// Which edge of each cell a border applies to.
+/// </summary>
 public enum ExcelBordersIndex
 {
     EdgeLeft,
@@ -36,7 +40,9 @@ public enum ExcelLineStyle
     Thin,
 }
 
-/// <summary>Named font colours: Red is #FF0000, Green is #008000.</summary>
+/// <summary>
+/// Named font colours: Red is #FF0000, Green is #008000.
+/// </summary>
 public enum ExcelKnownColors
 {
     Red,

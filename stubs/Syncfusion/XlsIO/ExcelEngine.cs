@@ -12,7 +12,9 @@ public sealed class ExcelEngine : IDisposable
 
     public IApplication Excel => _application;
 
-    /// <summary>Closes every workbook opened through this engine; save them before.</summary>
+    /// <summary>
+    /// Closes every workbook opened through this engine; save them before.
+    /// </summary>
     public void Dispose()
     {
         _application.CloseAll();

@@ -4,10 +4,14 @@
 
 namespace Syncfusion.XlsIO;
 
-/// <summary>The Excel application an ExcelEngine exposes.</summary>
+/// <summary>
+/// The Excel application an ExcelEngine exposes.
+/// </summary>
 public interface IApplication
 {
-    /// <summary>The format that workbooks opened afterwards are saved in.</summary>
+    /// <summary>
+    /// The format that workbooks opened afterwards are saved in.
+    /// </summary>
     ExcelVersion DefaultVersion { set; }
 
     IWorkbooks Workbooks { get; }
@@ -15,7 +19,9 @@ public interface IApplication
 
 public interface IWorkbooks
 {
-    /// <summary>Reads a whole workbook (xlsx) from the stream, from its current position.</summary>
+    /// <summary>
+    /// Reads a whole workbook (xlsx) from the stream, from its current position.
+    /// </summary>
     IWorkbook Open(Stream stream);
 }
 
@@ -25,25 +31,33 @@ public interface IWorkbook
 
     IStyles Styles { get; }
 
-    /// <summary>Writes the workbook to the stream; the stream is left open, after the written data.</summary>
+    /// <summary>
+    /// Writes the workbook to the stream; the stream is left open, after the written data.
+    /// </summary>
     void SaveAs(Stream stream);
 }
 
 public interface IWorksheets
 {
-    /// <summary>The worksheet at the zero-based position.</summary>
+    /// <summary>
+    /// The worksheet at the zero-based position.
+    /// </summary>
     IWorksheet this[int index] { get; }
 }
 
 public interface IWorksheet
 {
-    /// <summary>The whole sheet; index it with an address such as "A3" or "A3:A4".</summary>
+    /// <summary>
+    /// The whole sheet; index it with an address such as "A3" or "A3:A4".
+    /// </summary>
     IRange Range { get; }
 }
 
 public interface IRange
 {
-    /// <summary>The cell or cells at the address (such as "A3" or "A3:A4") on this range's worksheet.</summary>
+    /// <summary>
+    /// The cell or cells at the address (such as "A3" or "A3:A4") on this range's worksheet.
+    /// </summary>
     IRange this[string address] { get; }
 
     /// <summary>
@@ -52,10 +66,14 @@ public interface IRange
     /// </summary>
     string Text { get; set; }
 
-    /// <summary>Sets a number into the cells, as Text does.</summary>
+    /// <summary>
+    /// Sets a number into the cells, as Text does.
+    /// </summary>
     double Number { set; }
 
-    /// <summary>Sets the number format code of the cells, such as "#,##0".</summary>
+    /// <summary>
+    /// Sets the number format code of the cells, such as "#,##0".
+    /// </summary>
     string NumberFormat { set; }
 
     /// <summary>
@@ -64,13 +82,17 @@ public interface IRange
     /// </summary>
     IStyle CellStyle { get; set; }
 
-    /// <summary>Merges the range into one cell, keeping the top-left value.</summary>
+    /// <summary>
+    /// Merges the range into one cell, keeping the top-left value.
+    /// </summary>
     void Merge();
 }
 
 public interface IStyles
 {
-    /// <summary>Adds a named style with default formatting; a name can be added once per workbook.</summary>
+    /// <summary>
+    /// Adds a named style with default formatting; a name can be added once per workbook.
+    /// </summary>
     IStyle Add(string name);
 }
 
@@ -101,7 +123,9 @@ public interface IFont
 {
     string FontName { set; }
 
-    /// <summary>Size in points.</summary>
+    /// <summary>
+    /// Size in points.
+    /// </summary>
     double Size { set; }
 
     ExcelKnownColors Color { set; }
