@@ -354,6 +354,7 @@ namespace GALREVAN.OrderService.Business {
                     // Update entity attributes
                     exist.OrderId = orderForm.OrderId;
                     exist.Name = orderForm.Name;
+                    exist.Type = orderForm.Type;
                     exist.OrderNumber = orderForm.OrderNumber;
                     exist.BillingAddressId = orderForm.BillingAddressId;
                     exist.DiscountAmount = orderForm.DiscountAmount;

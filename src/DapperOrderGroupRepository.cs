@@ -33,7 +33,7 @@ namespace GALREVAN.OrderService.Business
         public override async Task<OrderGroupEntity> FindOrderGroupDetailAsync(Guid applicationId, Guid orderId, bool isGetAllDetail)
         {
             var dbConnection = _dataContext.Database.GetDbConnection();
-            var queryString = " SELECT * FROM BaseOrders WHERE Id=@orderId; ";
+            var queryString = " SELECT * FROM BaseOrders WHERE Id=@orderId AND ApplicationId=@applicationId; ";
             // This condition must match the one guarding the reads below. Otherwise the reader is
             // asked for result sets that were never queried.
             if (isGetAllDetail)
@@ -46,6 +46,7 @@ namespace GALREVAN.OrderService.Business
 
             var parameters = new Dictionary<string, object>();
             parameters["@orderId"] = orderId;
+            parameters["@applicationId"] = applicationId;
 
             // Opens the shared connection only if it is closed, so an open connection or a
             // connection already in a transaction is left as it is.

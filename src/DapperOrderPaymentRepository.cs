@@ -188,6 +188,7 @@ namespace GALREVAN.OrderService.Business
                     strQuery += "BillingAddressId=@billingAddressId,";
                     strQuery += "PaymentMethodId=@paymentMethodId,";
                     strQuery += "PaymentMethodName=@paymentMethodName,";
+                    strQuery += "CustomerId=@customerId,";
                     strQuery += "CustomerName=@customerName,";
                     strQuery += "ValidationCode=@validationCode,";
                     strQuery += "AuthorizationCode=@authorizationCode,";
@@ -217,6 +218,7 @@ namespace GALREVAN.OrderService.Business
                     exist.BillingAddressId = orderPayment.BillingAddressId;
                     exist.PaymentMethodId = orderPayment.PaymentMethodId;
                     exist.PaymentMethodName = orderPayment.PaymentMethodName;
+                    exist.CustomerId = orderPayment.CustomerId;
                     exist.CustomerName = orderPayment.CustomerName;
                     exist.ValidationCode = orderPayment.ValidationCode;
                     exist.AuthorizationCode = orderPayment.AuthorizationCode;

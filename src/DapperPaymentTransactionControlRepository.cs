@@ -60,7 +60,7 @@ namespace GALREVAN.OrderService.Business
             var result = new List<OrderFormPaymentTransactionControlEntity>();
             foreach (var id in ids)
             {
-                var cacheKey = BuildCacheKey(id);
+                var cacheKey = BuildCacheKey(applicationId, id);
                 // The factory runs only on a cache miss. After that the cached copy is served
                 // until InvalidCache drops it.
                 var item = await _cacheService.GetOrCreate(cacheKey, async () =>
@@ -116,8 +116,15 @@ namespace GALREVAN.OrderService.Business
             foreach (var transaction in transactions)
             {
                 // The existence check goes through the cached FindAsync, so a stale cache entry
-                // decides whether this becomes an UPDATE or an INSERT.
-                var exist = await FindAsync(applicationId, transaction.Id);
+                // decides whether this becomes an UPDATE or an INSERT. The id is built from the
+                // prefix plus OriginalPaymentId, or plus TransactionId when OriginalPaymentId is
+                // empty, so saving the same payment twice gives the same id, and a record stored
+                // under it is found whatever id the caller's object carries. A null TransactionId
+                // here still produces an id from the prefix alone.
+                var derivedId = !string.IsNullOrEmpty(transaction.OriginalPaymentId)
+                                ? GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + transaction.OriginalPaymentId)
+                                : GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + transaction.TransactionId);
+                var exist = await FindAsync(applicationId, transaction.Id) ?? await FindAsync(applicationId, derivedId);
                 parameters = new Dictionary<string, object>()
                 {
                     ["@applicationId"] = applicationId,
@@ -187,13 +194,7 @@ namespace GALREVAN.OrderService.Business
                     // overwritten.
                     exist = transaction;
                     exist.ApplicationId = applicationId;
-                    // The id is built from the prefix plus OriginalPaymentId, or plus
-                    // TransactionId when OriginalPaymentId is empty, so saving the same payment
-                    // twice gives the same id. A null TransactionId here still produces an id from
-                    // the prefix alone.
-                    exist.Id = !string.IsNullOrEmpty(exist.OriginalPaymentId)
-                                    ? GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + exist.OriginalPaymentId)
-                                    : GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + exist.TransactionId);
+                    exist.Id = derivedId;
                     parameters["@id"] = exist.Id;
 
                     sql = " INSERT INTO OrderFormPaymentTransactionControl (ApplicationId, Id, OriginalPaymentId, OriginalOrderId, OriginalAmount, TransactionId, OrderNumber, CustomerId, CustomerName, Description, Amount, ErrorMessage, SubmittedTime, Status, PeriodId, MetadataContent) VALUES(@applicationId, @id, @originalPaymentId, @originalOrderId, @originalAmount, @transactionId, @orderNumber, @customerId, @customerName, @description, @amount, @errorMessage, @submittedTime, @status, @periodId, @metadataContent)";
@@ -203,7 +204,7 @@ namespace GALREVAN.OrderService.Business
                 // the cache as it was.
                 if(await connection.ExecuteAsync(sql, parameters, commandType: CommandType.Text) == 1)
                 {
-                    InvalidCache(exist.Id);
+                    InvalidCache(applicationId, exist.Id);
                     updated.Add(exist);
                 }
             }

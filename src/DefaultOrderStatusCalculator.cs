@@ -43,7 +43,7 @@ namespace GALREVAN.OrderService.Business
                 //订单部分支付金额处理
 				if (payments.Where(x => x.StatusEnumObj == PaymentStatusEnum.PartiallyCaptured).Any())
 				{
-					UpdateOrderStatus(orderGroup, OrderStatusEnum.Cancelled);
+					UpdateOrderStatus(orderGroup, OrderStatusEnum.PartiallyPaid);
 					continue;
 				}
                 //订单待支付处理

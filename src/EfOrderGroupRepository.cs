@@ -81,10 +81,10 @@ namespace GALREVAN.OrderService.Business
             var query = this.BuildQuery(applicationId, queryModel);
             string sortByStr = string.Empty;
             // An empty sort and the literal "-LastModifiedOnDate" both take this branch and order
-            // by LastModifiedOnDate.
+            // by LastModifiedOnDate, newest first.
             if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("-LastModifiedOnDate"))
             {
-                query = query.OrderBy(x => x.LastModifiedOnDate);
+                query = query.OrderByDescending(x => x.LastModifiedOnDate);
             }
             else
             {
@@ -303,9 +303,10 @@ namespace GALREVAN.OrderService.Business
 
                 if (existOrder == null)
                 {
-                    // New rows are mapped from the whole request, then receive create tracking.
-                    // Update tracking below runs for them too.
+                    // New rows are mapped from the whole request, then receive the application id
+                    // and create tracking. Update tracking below runs for them too.
                     existOrder = order.AutoMap<OrderPatchRequestModel, BaseOrderEntity>();
+                    existOrder.ApplicationId = applicationId;
                     existOrder.CreateTracking(actorId);
                     isAdd = true;
                 }

@@ -267,7 +267,9 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 			}
 			if (orderPayment.Amount.HasValue)
 			{
-				curData.Amount = (decimal)orderPayment.Amount.Value;
+				// Read through the float's shortest text, so 12345678 stays 12345678 and 19.99 stays
+				// 19.99 (a direct cast keeps only 7 significant digits).
+				curData.Amount = decimal.Parse(orderPayment.Amount.Value.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if (!string.IsNullOrEmpty(orderPayment.InvoiceNumber))
 			{
@@ -357,10 +359,6 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 			baseOrders = _dataContext.BaseOrderFormPayments.Where(x => x.ApplicationId == applicationId);
 		}
 
-		if (queryModel.StatusEnumObj.HasValue)
-		{
-			baseOrders = baseOrders.Where(x => x.Status == (int)queryModel.StatusEnumObj.Value);
-		}
 		// A single StatusEnumObj is merged into StatusEnumObjs so that one OR predicate covers
 		// both inputs. This changes the caller's queryModel.
 		if (queryModel.StatusEnumObj.HasValue)

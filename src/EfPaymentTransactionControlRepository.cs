@@ -53,9 +53,9 @@ namespace GALREVAN.OrderService.Business
 
             foreach (var id in ids)
             {
-                // The cache key holds only the record id and not the application id. The first
-                // application to load an id fills the cache entry for every later caller.
-                var cacheKey = BuildCacheKey(id);
+                // The cache key holds the application id and the record id, so each application
+                // has its own cache entry for an id.
+                var cacheKey = BuildCacheKey(applicationId, id);
                 var transaction = await _cacheService.GetOrCreate(cacheKey, async () =>
                     await _dataContext.OrderFormPaymentTransactionControl.AsNoTracking().FirstOrDefaultAsync(x =>
                         x.ApplicationId == applicationId && x.Id == id));
@@ -96,8 +96,12 @@ namespace GALREVAN.OrderService.Business
                 OrderFormPaymentTransactionControlEntity find = null;
 
                 // This lookup can come from the cache. The entity it returns is untracked, which
-                // is why Update is called explicitly below.
-                find = await FindAsync(applicationId, transaction.Id);
+                // is why Update is called explicitly below. A record stored before under its
+                // derived id is found by that id too, whatever id the caller's object carries.
+                var derivedId = !string.IsNullOrEmpty(transaction.OriginalPaymentId) ?
+                    GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + transaction.OriginalPaymentId) :
+                    GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + transaction.TransactionId);
+                find = await FindAsync(applicationId, transaction.Id) ?? await FindAsync(applicationId, derivedId);
 
                 if (find != null)
                 {
@@ -119,9 +123,9 @@ namespace GALREVAN.OrderService.Business
                     find.PeriodId = transaction.PeriodId;
                     find.MetadataContentObjs = transaction.MetadataContentObjs;
                     find.ApplicationId = applicationId;
-                    // Nothing here removes the cache entry for this id. After the save, the cache
-                    // can still return the values from before the update.
+                    // The cache entry for this id is dropped, so later reads see the update.
                     _dataContext.OrderFormPaymentTransactionControl.Update(find);
+                    InvalidCache(applicationId, find.Id);
                     updated.Add(find);
                 }
                 else
@@ -133,9 +137,7 @@ namespace GALREVAN.OrderService.Business
                     // This matches OrderPaymentExtensions.GetTransactionControlId.
                     find.ApplicationId = applicationId;
                     // Gen Guid
-                    find.Id = !string.IsNullOrEmpty(find.OriginalPaymentId) ? 
-                        GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + find.OriginalPaymentId) :
-                        GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + find.TransactionId);
+                    find.Id = derivedId;
                     _dataContext.OrderFormPaymentTransactionControl.Add(find);
                     updated.Add(find);
                 }
@@ -161,24 +163,24 @@ namespace GALREVAN.OrderService.Business
             // SaveChangesAsync throws, the cache is left untouched.
             foreach (var entity in entities)
             {
-                InvalidCache(entity.Id);
+                InvalidCache(applicationId, entity.Id);
             }
 
             return entities;
         }
 
-        protected void InvalidCache(Guid id)
+        protected void InvalidCache(Guid applicationId, Guid id)
         {
-            var key = BuildCacheKey(id);
+            var key = BuildCacheKey(applicationId, id);
             _cacheService.Remove(key);
         }
 
-        protected string BuildCacheKey(Guid id)
+        protected string BuildCacheKey(Guid applicationId, Guid id)
         {
             // The prefix already ends with a dash, so the key contains a double dash, for example
-            // "TransactionControl--" followed by the id. Any code that builds these keys elsewhere
-            // must use the same format.
-            return $"{CachePrefix}-{id}";
+            // "TransactionControl--" followed by the application id and the id. Any code that
+            // builds these keys elsewhere must use the same format.
+            return $"{CachePrefix}-{applicationId}-{id}";
         }
     }
 }

@@ -122,9 +122,9 @@ namespace GALREVAN.OrderService.Business
 
         public virtual async Task<TransactionControlPeriodEntity> FindAsync(Guid applicationId, Guid id)
         {
-            // The cache key holds only the id, so a cached period can be returned for a later call
-            // with another application id.
-            string cacheKey = BuildCacheKey(id);
+            // The cache key holds the application id and the id, so a period cached for one
+            // application is never returned to another.
+            string cacheKey = BuildCacheKey(applicationId, id);
 
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
@@ -182,7 +182,7 @@ namespace GALREVAN.OrderService.Business
 
                     // The cache entry is dropped before the save, so a failed save still leaves
                     // the next read going to the database.
-                    InvalidCache(dbPeriodModel.Id);
+                    InvalidCache(applicationId, dbPeriodModel.Id);
 
                     updated.Add(dbPeriodModel);
                 }
@@ -287,7 +287,7 @@ namespace GALREVAN.OrderService.Business
                     dbPeriodModel.IsAllowToDownloadFile = period.IsAllowToDownloadFile;
                 }
 
-                InvalidCache(dbPeriodModel.Id);
+                InvalidCache(applicationId, dbPeriodModel.Id);
                 if (createNew)
                 {
                     dbPeriodModel.CreateTracking(actorId);
@@ -314,21 +314,22 @@ namespace GALREVAN.OrderService.Business
             // rows are returned.
             var res = await _dataContext.TransactionControlPeriods.Where(x => x.ApplicationId == applicationId && ids.Contains(x.Id)).ToListAsync();
             _dataContext.TransactionControlPeriods.RemoveRange(res);
-            res.ForEach(x => InvalidCache(x.Id));
+            res.ForEach(x => InvalidCache(applicationId, x.Id));
             await _dataContext.SaveChangesAsync();
             return res;
         }
 
-        protected void InvalidCache(Guid id)
+        protected void InvalidCache(Guid applicationId, Guid id)
         {
-            string cacheKey = BuildCacheKey(id);
+            string cacheKey = BuildCacheKey(applicationId, id);
             _cacheService.Remove(cacheKey);
         }
 
-        protected string BuildCacheKey(Guid id)
+        protected string BuildCacheKey(Guid applicationId, Guid id)
         {
-            // The prefix already ends in a hyphen, so keys contain a double hyphen before the id.
-            return $"{CachePrefix}-{id}";
+            // The prefix already ends in a hyphen, so keys contain a double hyphen before the
+            // application id and the id.
+            return $"{CachePrefix}-{applicationId}-{id}";
         }
     }
 }

@@ -48,9 +48,10 @@ namespace GALREVAN.OrderService.Business
 
             if (orderGroup.OrderForms != null)
             {
-                // ToList() makes a copy, so the new form is not added to orderGroup.OrderForms.
-                // The caller gets a detached form.
-                orderGroup.OrderForms.ToList().Add(result);
+                // The group's forms are replaced by a list that also holds the new form, so the
+                // group keeps it.
+                var group = (OrderGroup)orderGroup;
+                group.OrderFormEntities = group.OrderFormEntities.Append(result).ToList();
             }
 
             return result;
@@ -109,8 +110,8 @@ namespace GALREVAN.OrderService.Business
             if (payment == null)
             {
                 payment = orderGroup.CreatePayment(defaultForm);
-                // CreatePayment already adds the payment to a ToList() copy, and this line does
-                // the same. Neither call changes defaultForm.Payments.
+                // CreatePayment has already added the payment to defaultForm. This line adds it
+                // only to a ToList() copy, so it is not added twice.
                 defaultForm.Payments.ToList().Add(payment);
             }
 
@@ -171,7 +172,9 @@ namespace GALREVAN.OrderService.Business
                 IsSync = false
             };
 
-            orderForm.Payments.ToList().Add(payment);
+            // The form's payments are replaced by a list that also holds the new payment.
+            var form = (OrderForm)orderForm;
+            form.PaymentEntities = form.PaymentEntities.Append(payment).ToList();
 
             return payment;
         }

@@ -54,18 +54,17 @@ namespace GALREVAN.OrderService.Business
             {
                 orderForm.ApplicationId = applicationId;
                 orderForm.OrderId = orderId;
-                // The form id is always regenerated from the order id and the form's Type,
-                // overwriting any id that was sent. The hash uses Type before it is defaulted, so
-                // an empty Type hashes differently from "Default".
-                orderForm.OrderFormId = GuidUtils.GenerateGuidFromString(orderId + orderForm.Type);
-                var orderFormId = orderForm.OrderFormId;
-
-                // This has to run before the loop over payments, but it runs after the id has
-                // already been derived above.
+                // This has to run before the id is derived below, so an empty Type hashes the
+                // same as "Default".
                 if (string.IsNullOrEmpty(orderForm.Type))
                 {
                     orderForm.Type = "Default";
                 }
+
+                // The form id is always regenerated from the order id and the form's Type,
+                // overwriting any id that was sent.
+                orderForm.OrderFormId = GuidUtils.GenerateGuidFromString(orderId + orderForm.Type);
+                var orderFormId = orderForm.OrderFormId;
 
                 if (string.IsNullOrEmpty(orderForm.OrderNumber))
                 {

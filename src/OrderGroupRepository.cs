@@ -148,8 +148,12 @@ namespace GALREVAN.OrderService.Business
             foreach (MetadataFilterQuery query in metadataFilter)
             {
                 RawSQLModel metaDataQuery = BuildMetaDataQueryItem(query, index);
-                // Item clauses are concatenated with no AND or OR between them, so only a single
-                // metadata query produces valid SQL; an empty list yields an empty WHERE.
+                // Earlier item clauses are wrapped in parentheses and joined to the next one by its
+                // CombineOperators, AND unless it is "OR"; an empty list yields an empty WHERE.
+                if (index > 0)
+                {
+                    metadataquery = " ( " + metadataquery + " ) " + (string.Equals(query.CombineOperators, "OR", StringComparison.OrdinalIgnoreCase) ? "OR" : "AND") + " ";
+                }
                 metadataquery += metaDataQuery.SqlClause;
                 parms.AddRange(metaDataQuery.Parameters);
                 index++;

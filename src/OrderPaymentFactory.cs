@@ -14,7 +14,7 @@ namespace GALREVAN.OrderService.Business
         public virtual Task<OrderPayment> ConvertEntityToOrderPayment(BaseOrderFormPaymentEntity orderPayments)
         {
             if (orderPayments == null)
-                return null;
+                return Task.FromResult<OrderPayment>(null);
             var mapper = OrderPaymentMapper();
             OrderPayment result = mapper.Map<BaseOrderFormPaymentEntity, OrderPayment>(orderPayments);
 

@@ -48,10 +48,10 @@ namespace GALREVAN.OrderService.Business
             var memoryStream = new MemoryStream();
             var pathTemplateFile = _environment.WebRootPath;
             var file = Path.Combine(pathTemplateFile, "TemplateFile", "2.Template_doi_soat_giao_dich.xlsx");
-            var excelFileStreamPath = Path.Combine(pathTemplateFile, "TemplateFile", "2.Template_doi_soat_giao_dich_virtual.xlsx");
-            // The template is copied to a working file and opened from there, so the template on
-            // disk is never written to. The true flag overwrites a working copy left from an
-            // earlier export.
+            var excelFileStreamPath = Path.Combine(pathTemplateFile, "TemplateFile", $"2.Template_doi_soat_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
+            // The template is copied to a working file of this export's own and opened from there,
+            // so the template on disk is never written to and concurrent exports never share a
+            // working file.
             File.Copy(file, excelFileStreamPath, true);
 
             var engine = new ExcelEngine();
@@ -186,7 +186,7 @@ namespace GALREVAN.OrderService.Business
                         sheet.Range[$"H{i + rowMerge}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
                         sheet.Range[$"H{i + rowMerge}"].CellStyle.Font.Color = element?.AutoCheckMatchResult?.SubmittedTimeMatch == true ? ExcelKnownColors.Green : ExcelKnownColors.Red;
 
-                        sheet.Range[$"I{i + rowMerge}"].Text = TranslatePaymentStatusToVietnamese(element.TransactionControl.StatusEnumObj);
+                        sheet.Range[$"I{i + rowMerge}"].Text = element?.TransactionControl == null ? string.Empty : TranslatePaymentStatusToVietnamese(element.TransactionControl.StatusEnumObj);
                         sheet.Range[$"I{i + rowMerge}"].CellStyle = tableRow;
                         sheet.Range[$"I{i + rowMerge}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
                         sheet.Range[$"I{i + rowMerge}"].CellStyle.Font.Color = element?.AutoCheckMatchResult?.StatusEnumObjMatch == true ? ExcelKnownColors.Green : ExcelKnownColors.Red;

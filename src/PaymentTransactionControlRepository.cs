@@ -46,9 +46,10 @@ namespace GALREVAN.OrderService.Business
             foreach (OrderFormPaymentTransactionControlEntity transaction in transactions)
             {
                 OrderFormPaymentTransactionControlEntity? found = null;
-                // Lookup uses the caller's Id, but an insert replaces it, so a later save must
-                // pass the derived Id to reach the update branch.
-                found = await this.FindAsync(applicationId, transaction.Id);
+                // Lookup uses the caller's Id and, when there is an OriginalPaymentId, the Id an
+                // insert derives from it, so a later save reaches the update branch under either.
+                found = await this.FindAsync(applicationId, string.IsNullOrEmpty(transaction.OriginalPaymentId) ? new Guid[] { transaction.Id } :
+                    new Guid[] { transaction.Id, GuidUtils.GenerateGuidFromString(IPaymentTransactionControlRepository.PrefixGenerateId + transaction.OriginalPaymentId) });
                 if (found != null)
                 {
                     //update
@@ -64,6 +65,7 @@ namespace GALREVAN.OrderService.Business
                     found.ErrorMessage = transaction.ErrorMessage;
                     found.SubmittedTime = transaction.SubmittedTime;
                     found.Status = transaction.Status;
+                    found.PeriodId = transaction.PeriodId;
                     found.MetadataContentObjs = transaction.MetadataContentObjs;
                     // ApplicationId is reset from the argument, so a transaction cannot be moved
                     // to another application through this call.

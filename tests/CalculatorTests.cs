@@ -40,7 +40,7 @@ namespace GALREVAN.OrderService.Tests
         [Theory]
         [InlineData(PaymentStatusEnum.Captured, 100, OrderStatusEnum.Completed)]
         [InlineData(PaymentStatusEnum.Success, 100, OrderStatusEnum.New)]
-        [InlineData(PaymentStatusEnum.PartiallyCaptured, 40, OrderStatusEnum.Cancelled)]
+        [InlineData(PaymentStatusEnum.PartiallyCaptured, 40, OrderStatusEnum.PartiallyPaid)]
         public async Task OrderStatusFollowsThePaymentsOfTheDefaultForm(PaymentStatusEnum paymentStatus, int captured, OrderStatusEnum expected)
         {
             using var host = new TestHost();
@@ -51,10 +51,25 @@ namespace GALREVAN.OrderService.Tests
             var order = Order(Form("Other"), form);
             order.OrderFormEntities.First().PaymentEntities = new List<OrderPayment> { Payment(PaymentStatusEnum.Pending, 1) };
 
-            // An order without payments ahead of it in the list must not stop the pass.
-            await host.Get<IOrderStatusCalculator>().CalculateOrderStatus(new[] { Order(Form("Default")), order });
+            // An order without payments ahead of it in the list must not stop the pass; it had no
+            // Default form and keeps the one the pass made.
+            var voucherOnly = Order(Form("Voucher"));
+            await host.Get<IOrderStatusCalculator>().CalculateOrderStatus(new[] { voucherOnly, order });
 
             Assert.Equal(expected, order.StatusEnumObj);
+            Assert.Equal(new[] { "Voucher", "Default" }, voucherOnly.OrderForms.Select(x => x.Type));
+        }
+
+        [Fact]
+        public void PaymentsCreatedForTheOrderAreAddedToItsDefaultFormOnce()
+        {
+            var form = Form("Default");
+            var order = Order(form);
+
+            var first = order.GetOrCreatePayment(Guid.NewGuid());
+            var second = order.GetOrCreateFirstPayment();
+
+            Assert.Equal(new[] { first, second }, form.Payments);
         }
 
         [Fact]

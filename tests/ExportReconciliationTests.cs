@@ -41,6 +41,14 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(new[] { "TX-2", orderNumber, host.User.FullName, "Thanh toan TX-2", "50000", LocalTime(Day.AddDays(1).AddHours(20)), "Thanh toán thất bại" }, Row(sheet, 4, 7));
             Assert.Equal("#,##0", sheet.Cell("E3").Style.NumberFormat.Format);
             Assert.True(sheet.Row(5).IsEmpty());
+
+            // Exports of several requests at once each work on a copy of their own.
+            var both = await Task.WhenAll(Enumerable.Range(0, 4).Select(_ => Task.Run(async () =>
+            {
+                using var scope = host.Provider.CreateScope();
+                return await scope.ServiceProvider.GetRequiredService<IPaymentExportService>().ExportExcelPaymentsAsync(App, query);
+            })));
+            Assert.All(both, x => Assert.Equal("TX-2", Sheet(x).Cell("A4").GetString()));
         }
 
         [Fact]
@@ -74,6 +82,10 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(new[] { "A3:A4", "A5:A6", "A7:A8", "J3:J4", "J5:J6", "J7:J8" }, sheet.MergedRanges.Select(x => x.RangeAddress.ToString()).OrderBy(x => x));
             // Columns C to J: G green, R red; the time matches by day only.
             Assert.Equal(new[] { "GGGGGGGG", "GGGGGGGG", "GGGRRGGR", "GGGRRGGR", "RRRRRRRR", "RRRRRRRR" }, Enumerable.Range(3, 6).Select(row => Colours(sheet, row)));
+
+            // The older export of the same workbook, which nothing registers, also keeps TX-3.
+            var older = ActivatorUtilities.CreateInstance<Business.PaymentTransactionControlExportService>(host.Scope.ServiceProvider);
+            Assert.Equal("", Sheet(await older.ExportExcelPaymentsTransactionControlAsync(App, query)).Cell("I8").GetString());
         }
 
         [Fact]
@@ -90,6 +102,7 @@ namespace GALREVAN.OrderService.Tests
             })).ToList();
 
             Assert.Equal(new[] { "TX-1", "TX-2" }, (await repository.FindAsync(App, saved.Take(2).Select(x => x.Id))).Select(x => x.TransactionId));
+            Assert.Null(await repository.FindAsync(Guid.NewGuid(), saved[0].Id));
             Assert.Equal(new[] { "TX-1", "TX-2" }, (await repository.GetAllByPeriodAsync(App, period.Id)).Select(x => x.TransactionId).OrderBy(x => x));
             Assert.Equal(saved[2].Id, (await repository.FindByTransactionIdAsync(App, "TX-3")).Id);
 
@@ -123,6 +136,7 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(3, page.TotalRecords);
             Assert.Equal(new[] { "Ky 05/2024" }, page.Content.Select(x => x.Name));
             Assert.Equal("Ky 06/2024", (await InRequest(host, x => x.FindAsync(App, june.Id))).Name);
+            Assert.Null(await InRequest(host, x => x.FindAsync(Guid.NewGuid(), june.Id)));
 
             may.Name = "Ky 05/2024 (sua)";
             await InRequest(host, x => x.SaveAsync(App, may, actor));
@@ -191,6 +205,10 @@ namespace GALREVAN.OrderService.Tests
             });
             Assert.Equal(15, (await repository.FindAsync(App, saved[0].Id)).Amount);
             Assert.Equal(15, (await repository.FindByTransactionIdAsync(App, "TX-1")).Amount);
+            // A new object for the same transaction, as a second import of the file makes it,
+            // updates the record too.
+            await repository.SaveAsync(App, new OrderFormPaymentTransactionControlEntity { TransactionId = "TX-2", Amount = 25, PeriodId = period });
+            Assert.Equal(25, (await repository.FindAsync(App, saved[1].Id)).Amount);
             Assert.Equal(2, (await repository.GetAllByPeriodAsync(App, period)).Count());
         }
 

@@ -126,11 +126,14 @@ namespace GALREVAN.OrderService.Tests
 
             found.StatusEnumObj = PaymentStatusEnum.Success;
             found.TransactionId = "TX-1";
-            Assert.Equal(payment.PaymentId, (await payments.SaveAsync(App, found, host.User)).PaymentId);
+            found.CustomerId = "C-2";
+            var resaved = await payments.SaveAsync(App, found, host.User);
+            Assert.Equal((payment.PaymentId, "C-2"), (resaved.PaymentId, resaved.CustomerId));
             var paid = await orders.FindAsync(App, new OrderId(order.Id));
             Assert.Equal(OrderStatusEnum.Paid, paid.StatusEnumObj);
             var stored = Assert.Single(paid.OrderForms.Single().Payments);
-            Assert.Equal((PaymentStatusEnum.Success, "TX-1"), (stored.StatusEnumObj, stored.TransactionId));
+            Assert.Equal((PaymentStatusEnum.Success, "TX-1", "C-2"), (stored.StatusEnumObj, stored.TransactionId, stored.CustomerId));
+            Assert.Null(await host.Get<IOrderPaymentFactory>().ConvertEntityToOrderPayment((Entities.BaseOrderFormPaymentEntity)null));
 
             var error = await Assert.ThrowsAsync<ArgumentException>(() => payments.SaveAsync(new OrderPayment { OrderId = order.Id }, host.User));
             Assert.Equal("ApplicationIdCannotBeEmpty", error.Message);
@@ -217,14 +220,14 @@ namespace GALREVAN.OrderService.Tests
             var line = stored.LineItems.Single();
             var form = new OrderForm
             {
-                ApplicationId = App, OrderId = order.Id, OrderFormId = stored.OrderFormId, Name = "Main", Type = stored.Type,
+                ApplicationId = App, OrderId = order.Id, OrderFormId = stored.OrderFormId, Name = "Main", Type = "Gift",
                 LineItemEntities = new List<OrderLineItem> { new() { LineItemId = line.LineItemId, ItemId = "A", ItemName = "Hosting", Quantity = 6 } },
             };
 
-            await host.Get<IOrderFormService>().SaveAsync(App, form, host.User);
+            Assert.Equal("Gift", (await host.Get<IOrderFormService>().SaveAsync(App, form, host.User)).Type);
 
             var reloaded = Assert.Single((await host.Get<IOrderService>().FindAsync(App, new OrderId(order.Id))).OrderForms);
-            Assert.Equal((stored.OrderFormId, "Main"), (reloaded.OrderFormId, reloaded.Name));
+            Assert.Equal((stored.OrderFormId, "Main", "Gift"), (reloaded.OrderFormId, reloaded.Name, reloaded.Type));
             var reloadedLine = Assert.Single(reloaded.LineItems);
             Assert.Equal((line.LineItemId, 6d), (reloadedLine.LineItemId, reloadedLine.Quantity));
         }

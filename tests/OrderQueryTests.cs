@@ -83,6 +83,9 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal("Alpha,Charlie", Names(await _service.GetAllByUser(App, new BaseOrderQueryModel(), user)));
             Assert.Equal("Bravo", Names(await _service.GetAllByCustomerIdAsync(App, "cust-b")));
             Assert.Equal("Alpha", Names(await _service.GetAllByCustomerIdAsync(App, user.UserId.ToString(), new BaseOrderQueryModel { Type = "Order" })));
+            // The repository's own page: the last modified first.
+            var page = await _fixture.Host.Get<IOrderGroupRepository>().GetAllAsync(App, new BaseOrderQueryModel());
+            Assert.Equal("Charlie,Bravo,Alpha", string.Join(",", page.Content.Select(x => x.Name)));
         }
 
         [Theory]

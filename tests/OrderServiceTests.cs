@@ -59,6 +59,13 @@ namespace GALREVAN.OrderService.Tests
             Assert.StartsWith("PO", found.OrderNumber);
             Assert.Empty(found.OrderForms);
             Assert.Empty(found.Addresses);
+
+            // A form sent without a type becomes "Default" and keeps its id when saved again.
+            var untyped = await service.SaveAsync(App, NewOrder("c3", "Untyped", new OrderForm { Name = "Main" }), true, host.User);
+            var read = await service.FindAsync(App, untyped.Id, true);
+            var formId = read.OrderForms.Single().OrderFormId;
+            await service.SaveAsync(App, read, true, host.User);
+            Assert.Equal(formId, (await service.FindAsync(App, untyped.Id, true)).OrderForms.Single().OrderFormId);
         }
 
         [Fact]
@@ -79,6 +86,7 @@ namespace GALREVAN.OrderService.Tests
             Assert.Single((await service.FindByUserAsync(App, saved.Id, host.User)).OrderForms);
             Assert.Equal(order.Name, (await service.FindByUserAsync(App, saved.Id, false, host.User)).Name);
             Assert.Single((await service.FindOrderGroupDetailAsync(App, saved.Id)).OrderForms.Single().LineItems);
+            Assert.Null(await service.FindOrderGroupDetailAsync(Guid.NewGuid(), saved.Id));
             Assert.Equal("Default", (await service.FindOrderFormAsync(App, id, form.OrderFormId)).Type);
             Assert.Equal(form.OrderFormId, (await service.FindByTypeAsync(App, id, "Default")).OrderFormId);
             Assert.Equal("SKU-1", (await service.FindOrderLineItemAsync(App, id, form.OrderFormId, line.LineItemId)).ItemId);
@@ -121,8 +129,9 @@ namespace GALREVAN.OrderService.Tests
             var service = host.Get<IOrderService>();
             var order = await SaveOrder(host);
 
-            var saved = Assert.Single(await service.SaveOrderAddressesAsync(App, order.Id, new IOrderAddress[] { new OrderAddress { Name = "Shipping", Line1 = "2 Side st" } }, host.User));
+            var saved = Assert.Single(await service.SaveOrderAddressesAsync(App, order.Id, new IOrderAddress[] { new OrderAddress { Name = "Shipping", Line1 = "2 Side st", IsSync = true } }, host.User));
             Assert.Equal(order.Id, saved.OrderId);
+            Assert.True((await service.FindOrderAddressAsync(App, order.Id, saved.OrderAddressId)).IsSync);
             Assert.Equal(new[] { "1 Main st", "2 Side st" }, (await service.GetOrderAddressesAsync(App, order.Id)).Select(x => x.Line1).OrderBy(x => x));
             Assert.Equal("OrderNotFound", (await Assert.ThrowsAsync<ArgumentException>(() =>
                 service.SaveOrderAddressesAsync(App, Guid.NewGuid(), new IOrderAddress[] { new OrderAddress() }, host.User))).Message);
@@ -171,10 +180,14 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(999, Assert.Single(await service.PatchUpdateOrderFormAsync(App, id, new[] { new OrderFormPatchUpdateModel { OrderFormId = form.OrderFormId, Total = 999 } }, host.User)).Total);
             Assert.Equal(7, Assert.Single(await service.PatchUpdateOrderLineItemAsync(App, id, new[] { new OrderLineItemPatchUpdateModel { LineItemId = form.LineItems.Single().LineItemId, Quantity = 7 } }, host.User)).Quantity);
             Assert.Equal("Patched st", Assert.Single(await service.PatchUpdateOrderAddressesByOrderAsync(App, id, new[] { new OrderAddressPatchUpdateModel { OrderAddressId = order.Addresses.Single().OrderAddressId, Line1 = "Patched st" } }, host.User)).Line1);
-            var payment = Assert.Single(await service.PatchUpdateOrderPaymentsByOrderAsync(App, id, new[] { new OrderPaymentPatchUpdateModel { PaymentId = form.Payments.Single().PaymentId, Description = "patched", Amount = 190, InvoiceNumber = "INV-B", CustomerId = "C-B" } }, host.User));
-            Assert.Equal(("patched", 190m, "INV-B", "C-B"), (payment.Description, payment.Amount, payment.InvoiceNumber, payment.CustomerId));
+            var payment = Assert.Single(await service.PatchUpdateOrderPaymentsByOrderAsync(App, id, new[] { new OrderPaymentPatchUpdateModel { PaymentId = form.Payments.Single().PaymentId, Description = "patched", Amount = 12345678, InvoiceNumber = "INV-B", CustomerId = "C-B" } }, host.User));
+            Assert.Equal(("patched", 12345678m, "INV-B", "C-B"), (payment.Description, payment.Amount, payment.InvoiceNumber, payment.CustomerId));
             Assert.Equal("OrderNotFound", (await Assert.ThrowsAsync<ArgumentException>(() =>
                 service.PatchUpdateAsync(App, new OrderPatchRequestModel { Id = Guid.NewGuid(), Type = "Order" }, host.User))).Message);
+            // The repository itself adds an unknown order, under the application.
+            var repository = host.Get<IOrderGroupRepository>();
+            var added = Assert.Single(await repository.PatchUpdateAsync(App, new[] { new OrderPatchRequestModel { Id = Guid.NewGuid(), Type = "Order", Name = "Added" } }, host.User.UserId));
+            Assert.Equal("Added", (await repository.FindAsync(App, added.Id)).Name);
         }
 
         [Fact]
@@ -206,6 +219,7 @@ namespace GALREVAN.OrderService.Tests
             await SaveOrder(host, "someone-else");
 
             Assert.Equal(2, (await service.GetAllPaymentsAsync(App, new OrderPaymentQueryModel())).TotalRecords);
+            Assert.Equal(2, (await service.GetAllPaymentsAsync(App, new OrderPaymentQueryModel { StatusEnumObj = PaymentStatusEnum.Failed, StatusEnumObjs = new() { PaymentStatusEnum.Approved } })).TotalRecords);
             var page = await service.GetAllUserPaymentsAsync(App, new OrderPaymentQueryModel(), host.User);
             Assert.Equal(mine.Id, Assert.Single(page.Content).OrderId);
         }

@@ -10,6 +10,7 @@ namespace GALREVAN.OrderService.Entities.Enums
         Pending = 2,
         Paid = 3,
         Completed = 4,
-        Cancelled = 5
+        Cancelled = 5,
+        PartiallyPaid = 6
     }
 }

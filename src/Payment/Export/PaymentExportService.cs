@@ -35,11 +35,11 @@ namespace GALREVAN.OrderService.Business.Payment.Export
 			// lấy đường dẫn tới template excel file
 			var contentRootPath = _environment.WebRootPath;
             var pathToFile = Path.Combine(contentRootPath, "TemplateFile", "1.Template_bao_cao_thong_ke_giao_dich.xlsx");
-			var pathToFileVitural = Path.Combine(contentRootPath, "TemplateFile", "1.Template_bao_cao_thong_ke_giao_dich_virtual.xlsx");
+			var pathToFileVitural = Path.Combine(contentRootPath, "TemplateFile", $"1.Template_bao_cao_thong_ke_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
 
 			// The template is copied first so the workbook is opened from the copy, and the stored
-			// template file itself is not the one opened. Concurrent exports share the same copy
-			// path.
+			// template file itself is not the one opened. Each export has a copy of its own, so
+			// concurrent exports never open, overwrite or delete each other's copy.
 			File.Copy(pathToFile, pathToFileVitural, true);
 			ExcelEngine _excelEngine = new ExcelEngine();
 			_excelEngine.Excel.DefaultVersion = ExcelVersion.Xlsx;

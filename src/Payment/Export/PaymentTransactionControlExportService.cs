@@ -51,9 +51,10 @@ public class PaymentTransactionControlExportService : IPaymentTransactionControl
         // unchanged for the next export.
         var sourceFile = Path.Combine(_environment.WebRootPath, "TemplateFile", "2.Template_doi_soat_giao_dich.xlsx");
 
-        var virtualFile = Path.Combine(_environment.WebRootPath, "TemplateFile", "2.Template_doi_soat_giao_dich_virtual.xlsx");
+        var virtualFile = Path.Combine(_environment.WebRootPath, "TemplateFile", $"2.Template_doi_soat_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
 
-        // Overwrite is on so a leftover copy from an earlier run does not make the copy fail.
+        // Each export has a copy of its own, so concurrent exports never open, overwrite or
+        // delete each other's copy.
         System.IO.File.Copy(sourceFile, virtualFile, true);
             var excelEngine = new ExcelEngine();
             excelEngine.Excel.DefaultVersion = ExcelVersion.Xlsx;
