@@ -257,6 +257,7 @@ namespace GALREVAN.OrderService.Business
                 exist.LabelsObjs = order.LabelsObjs;
                 exist.WorkflowState = order.WorkflowState;
                 exist.IsSync = order.IsSync;
+                exist.CreatedChannel = order.CreatedChannel;
                 exist.LastModifiedOnDate = DateTime.UtcNow;
                 exist.LastModifiedByUserId = actorId;
             }

@@ -169,7 +169,8 @@ namespace GALREVAN.OrderService.Business
                     sql += " WHERE Id=@id ";
 
                     // The cached instance is changed in place to match what was written. Its cache
-                    // entry is invalidated further down only after the write succeeds.
+                    // entry is invalidated further down once the statement has run, whatever its
+                    // outcome.
                     exist.OriginalPaymentId = transaction.OriginalPaymentId;
                     exist.OriginalOrderId = transaction.OriginalOrderId;
                     exist.OriginalAmount = transaction.OriginalAmount;
@@ -200,12 +201,18 @@ namespace GALREVAN.OrderService.Business
                     sql = " INSERT INTO OrderFormPaymentTransactionControl (ApplicationId, Id, OriginalPaymentId, OriginalOrderId, OriginalAmount, TransactionId, OrderNumber, CustomerId, CustomerName, Description, Amount, ErrorMessage, SubmittedTime, Status, PeriodId, MetadataContent) VALUES(@applicationId, @id, @originalPaymentId, @originalOrderId, @originalAmount, @transactionId, @orderNumber, @customerId, @customerName, @description, @amount, @errorMessage, @submittedTime, @status, @periodId, @metadataContent)";
                 }
 
-                // Any row count other than 1 drops the record from the result silently and leaves
-                // the cache as it was.
-                if(await connection.ExecuteAsync(sql, parameters, commandType: CommandType.Text) == 1)
+                // Any row count other than 1 drops the record from the result silently. The cache
+                // entry is dropped either way, so a changed cached instance is never served.
+                try
+                {
+                    if(await connection.ExecuteAsync(sql, parameters, commandType: CommandType.Text) == 1)
+                    {
+                        updated.Add(exist);
+                    }
+                }
+                finally
                 {
                     InvalidCache(applicationId, exist.Id);
-                    updated.Add(exist);
                 }
             }
 

@@ -59,10 +59,9 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task RecalculateOrderFormCompleted(IOrderGroup orderGroup, IOrderForm orderForm)
 		{
 			await Task.Delay(0);
-			// Single-form version counts only fully Captured payments, while the list version
-			// counts every status from PartiallyCaptured upward.
+			// Counts every status from PartiallyCaptured upward, as the list version does.
 			if (orderForm.StatusObj == OrderStatusEnum.Completed) { return; }
-			orderForm.CapturedPaymentTotal = orderForm.Payments.Where(x => x.StatusEnumObj == PaymentStatusEnum.Captured).Sum(x => x.Amount);
+			orderForm.CapturedPaymentTotal = orderForm.Payments.Where(x => x.StatusEnumObj >= PaymentStatusEnum.PartiallyCaptured).Sum(x => x.Amount);
 		}
 
 		/// <summary>

@@ -128,11 +128,12 @@ namespace GALREVAN.OrderService.Business
             // The connection belongs to the DbContext and may already be open. It is opened only
             // when needed, so the context's own state is not disturbed.
             sqlConnection.OpenConnectionIfNeeded();
-            var query = await sqlConnection.QueryMultipleAsync(commandText, propDict, null, null, System.Data.CommandType.Text);
+            // The reader is disposed on the way out, so it never stays open on the context's connection.
+            using var query = await sqlConnection.QueryMultipleAsync(commandText, propDict, null, null, System.Data.CommandType.Text);
             OrderGroupEntity orderGroupEntity = new OrderGroupEntity();
-            // ReadFirstAsync throws when the result set is empty. An unknown id, or an id under
-            // another application, therefore raises an exception instead of returning null.
-            orderGroupEntity.OrderGroup = await query.ReadFirstAsync<BaseOrderEntity>();
+            // An unknown id, or an id under another application, gives a null OrderGroup, which
+            // the callers read as not found.
+            orderGroupEntity.OrderGroup = await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
             if (isGetAllDetail)
             {
                 // Each child read consumes its result set even when it has no rows, so the next
@@ -259,6 +260,8 @@ namespace GALREVAN.OrderService.Business
         public virtual async Task<BaseOrderEntity> DeleteAsync(Guid applicationId, Guid id, Guid actorId)
         {
             var res = await this._dataContext.BaseOrders.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+            // Nothing is found for a missing id or another application's id, and null says so.
+            if (res == null) return null;
 
             this._dataContext.BaseOrders.Remove(res);
 

@@ -332,7 +332,8 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 		{
 			await DeleteAsync(applicationId, paymentsCheckExist, actorId);
 		}
-		return await SaveAsync(applicationId, orderPayments, actorId);
+		// A null list saves nothing; the order's existing payments are still removed above.
+		return await SaveAsync(applicationId, orderPayments ?? Enumerable.Empty<BaseOrderFormPaymentEntity>(), actorId);
 	}
 	protected virtual IQueryable<BaseOrderFormPaymentEntity> BuildQuery(Guid applicationId, OrderPaymentQueryModel queryModel)
 	{

@@ -138,6 +138,8 @@ namespace GALREVAN.OrderService.Business
                     find.ApplicationId = applicationId;
                     // Gen Guid
                     find.Id = derivedId;
+                    // A null cached by the lookup above is dropped, so the next save finds the row.
+                    InvalidCache(applicationId, find.Id);
                     _dataContext.OrderFormPaymentTransactionControl.Add(find);
                     updated.Add(find);
                 }

@@ -193,6 +193,8 @@ namespace GALREVAN.OrderService.Business
                     newDbPeriodModel.ApplicationId = applicationId;
                     newDbPeriodModel.CreateTracking(actorId);
                     newDbPeriodModel.UpdateTracking(actorId);
+                    // A null cached by the lookup above is dropped, so the next save finds the row.
+                    InvalidCache(applicationId, newDbPeriodModel.Id);
                     _dataContext.TransactionControlPeriods.Add(newDbPeriodModel);
                     updated.Add(newDbPeriodModel);
                 }

@@ -22,7 +22,7 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public static IOrderForm GetOrCreateFirstForm(this IOrderGroup orderGroup, string orderFormType)
         {
-            var orderForm = orderGroup.GetFirstForm(orderFormType);
+            var orderForm = orderGroup.GetFirstForm(string.IsNullOrEmpty(orderFormType) ? "Default" : orderFormType);
 
             if (orderForm != null)
             {
@@ -33,8 +33,7 @@ namespace GALREVAN.OrderService.Business
             var orderId = orderGroup.Id;
             var customerId = orderGroup.CustomerId;
             var customerName = orderGroup.CustomerName;
-            // A null or empty type becomes "Default". The lookup above, however, used the raw
-            // value.
+            // A null or empty type becomes "Default", as in the lookup above.
             var type = string.IsNullOrEmpty(orderFormType) ? "Default" : orderFormType;
 
             var result = new OrderForm
@@ -88,8 +87,8 @@ namespace GALREVAN.OrderService.Business
                 orderGroup.OrderForms.FirstOrDefault(x => x.Name.Equals("Default", StringComparison.OrdinalIgnoreCase) ||
                    x.Type.Equals("Default", StringComparison.OrdinalIgnoreCase));
 
-            // Throws NullReferenceException when no default form exists.
-            return defaultForm.Payments.FirstOrDefault();
+            // Null when no default form exists.
+            return defaultForm?.Payments.FirstOrDefault();
         }
 
         /// <summary>

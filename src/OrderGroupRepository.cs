@@ -96,13 +96,11 @@ namespace GALREVAN.OrderService.Business
                             metadataquery += $" ( FieldName = @FieldName_{index}_{filterindex}_{i} and FieldValues {GetFieldOperator(filter.Compare[i].FieldOperator)} @FieldValue_{index}_{filterindex}_{i} ) ";
                             break;
                         case "LIST":  //LIST
-                            // LIST parameter names carry no underscores, so index 1, filter 11 and
-                            // index 11, filter 1 produce the same name; the parameter values are
-                            // wrapped in % for a LIKE-style match, but the operator still comes
-                            // from GetFieldOperator.
-                            parms.Add(new SqlParameter($"@FieldName{index}{filterindex}{i}", filter.FieldName));
-                            parms.Add(new SqlParameter($"@FieldValue{index}{filterindex}{i}", "%" + filter.Compare[i].FieldValues + "%"));
-                            metadataquery += $" ( FieldName = @FieldName{index}{filterindex}{i} and FieldValues {GetFieldOperator(filter.Compare[i].FieldOperator)} @FieldValue{index}{filterindex}{i} ) ";
+                            // The parameter values are wrapped in % and matched with LIKE, so a
+                            // stored list matches when it contains the value.
+                            parms.Add(new SqlParameter($"@FieldName_{index}_{filterindex}_{i}", filter.FieldName));
+                            parms.Add(new SqlParameter($"@FieldValue_{index}_{filterindex}_{i}", "%" + filter.Compare[i].FieldValues + "%"));
+                            metadataquery += $" ( FieldName = @FieldName_{index}_{filterindex}_{i} and FieldValues LIKE @FieldValue_{index}_{filterindex}_{i} ) ";
                             break;
                         default:
                             parms.Add(new SqlParameter($"@FieldName_{index}_{filterindex}_{i}", filter.FieldName));
@@ -268,12 +266,13 @@ namespace GALREVAN.OrderService.Business
             parameters["@applicationId"] = applicationId;
             dbConnection.OpenConnectionIfNeeded();
 
-            var query = await dbConnection.QueryMultipleAsync(sqlGetOrders, parameters, default, default, CommandType.Text);
+            using var query = await dbConnection.QueryMultipleAsync(sqlGetOrders, parameters, default, default, CommandType.Text);
 
-            // ReadFirstAsync throws when the first result set is empty, so an id missing from this
-            // application raises an exception instead of returning null; the result sets must be
-            // read in the order they were queried.
-            OrderGroup baseOrder = await _orderGroupFactory.MapperOrder(await query.ReadFirstAsync<BaseOrderEntity>());
+            // An id missing from this application returns null; the result sets must be read in
+            // the order they were queried.
+            var baseOrderEntity = await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
+            if (baseOrderEntity == null) return null;
+            OrderGroup baseOrder = await _orderGroupFactory.MapperOrder(baseOrderEntity);
 
             var orderFormEntities = await query.ReadAsync<BaseOrderFormEntity>();
             IEnumerable<OrderForm> forms = await _orderFormFactory.ConvertEntityToOrderForm(orderFormEntities);
@@ -434,7 +433,8 @@ namespace GALREVAN.OrderService.Business
             var res = await _dataContext.BaseOrders.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
 
             // FirstOrDefaultAsync returns null when the order is missing or belongs to another
-            // application, and Remove is then called with null.
+            // application, and null is returned as not found.
+            if (res == null) return null;
             _dataContext.BaseOrders.Remove(res);
             await _dataContext.SaveChangesAsync();
 

@@ -428,6 +428,8 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task<IOrderForm?> RemoveOrderFormAsync(Guid applicationId, OrderId orderId, string orderType, RequestUser actor)
 		{
 			var orderForm = await this._orderFormRepository.FindByTypeAsync(applicationId, orderId, orderType);
+			// No form of that type: nothing is removed and null says so.
+			if (orderForm == null) return null;
 			return await this.RemoveOrderFormAsync(applicationId, orderId, orderForm.OrderFormId, actor);
 		}
 		public virtual Task<IEnumerable<IOrderAddress>> SaveOrderAddressesAsync(Guid applicationId, OrderId orderId, IEnumerable<IOrderAddress> orderAddresses, RequestUser actor)
@@ -991,12 +993,13 @@ namespace GALREVAN.OrderService.Business
 								    (!string.IsNullOrEmpty(payment.InvoiceNumber) &&
 								     x.InvoiceNumber == payment.InvoiceNumber)))
 							{
-								payment.OrderId = (Guid)orderId;
-								payment.OrderFormId = (Guid)orderFormId;
+								// A matched stored payment is kept and updated by the save below.
+								orderFormPaymentsIdsExist.Remove(payment.PaymentId);
 							}
 							else
 							{
-								orderFormPaymentsIdsExist.Remove(payment.PaymentId);
+								payment.OrderId = (Guid)orderId;
+								payment.OrderFormId = (Guid)orderFormId;
 							}
 						}
 

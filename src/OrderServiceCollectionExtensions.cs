@@ -50,12 +50,12 @@ namespace GALREVAN.OrderService.Business
                                 if (customDbSetting is null || string.IsNullOrWhiteSpace(customDbSetting.ConnectionString))
                                 {
                                     // If the tenant has no usable setting, the shared "DbSettings"
-                                    // section is tried next. Its connection string is not checked
-                                    // for blank before it replaces the default.
+                                    // section is tried next. A blank connection string there keeps
+                                    // the default.
                                     customDbSetting = configuration.GetSection("DbSettings").Get<OrderServiceDBSettings>();
                                 }
 
-                                if (customDbSetting is not null)
+                                if (customDbSetting is not null && !string.IsNullOrWhiteSpace(customDbSetting.ConnectionString))
                                 {
                                     connectionString = customDbSetting.ConnectionString;
                                 }

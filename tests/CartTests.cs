@@ -49,6 +49,10 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(first.LineItemId, line.LineItemId);
             Assert.Equal(7, line.Quantity);
             Assert.Equal(2, Lines(cart).Count());
+
+            // A blank form type means the Default form, so the item merges there too.
+            cart = await carts.AddItemToCartAsync(App, "Cart", "", new[] { Item("A", 1) }, host.User);
+            Assert.Equal(8, Lines(cart).Single(x => x.ItemId == "A").Quantity);
         }
 
         [Fact]

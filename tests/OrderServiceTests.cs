@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using GALREVAN.Framework.Business;
 using GALREVAN.OrderService.Business;
 using GALREVAN.OrderService.Business.Models;
@@ -164,6 +165,15 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(order.CustomerId, saved.CustomerId);
             Assert.Equal(new[] { 50m, 200m }, (await service.GetOrderPaymentsAsync(App, order.Id, formId)).Select(x => x.Amount).OrderBy(x => x));
             Assert.Equal(order.OrderNumber, (await service.FindAsync(App, order.Id)).OrderNumber);
+
+            // Replacing the form's payments updates a matched one in place and drops the others.
+            var again = new OrderPayment { PaymentId = saved.PaymentId, Amount = 60, PaymentMethodName = "Bank" };
+            await service.SaveOrderPaymentsAsync(App, order.Id, formId, new IPayment[] { again }, true, new RequestUser { UserId = Guid.NewGuid() });
+            var payments = host.Get<IOrderPaymentRepository>();
+            var stored = Assert.Single(await payments.GetByOrderAsync(App, order.Id));
+            Assert.Equal((60m, host.User.UserId), (stored.Amount, stored.CreatedByUserId));
+            Assert.Empty(await payments.SaveAsync(App, (OrderId)order.Id, null, host.User.UserId));
+            Assert.Empty(await payments.GetByOrderAsync(App, order.Id));
         }
 
         [Fact]
@@ -208,6 +218,7 @@ namespace GALREVAN.OrderService.Tests
             Assert.Equal(new[] { kept.Id }, db.BaseOrderAddresses.Select(x => x.OrderId).ToList());
             Assert.Equal(new[] { kept.Id }, db.BaseOrderFormPayments.Select(x => x.OrderId).ToList());
             Assert.Equal("OrderNotFound", (await Assert.ThrowsAsync<ArgumentException>(() => service.DeleteAsync(App, order.Id, host.User))).Message);
+            Assert.Null(await ActivatorUtilities.CreateInstance<EfOrderGroupRepository>(host.Scope.ServiceProvider).DeleteAsync(App, order.Id, host.User.UserId));
         }
 
         [Fact]
