@@ -22,7 +22,9 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public static IOrderForm GetOrCreateFirstForm(this IOrderGroup orderGroup, string orderFormType)
         {
-            var orderForm = orderGroup.GetFirstForm(string.IsNullOrEmpty(orderFormType) ? "Default" : orderFormType);
+            // A null or empty type becomes "Default", for the lookup and for a new form.
+            var type = string.IsNullOrEmpty(orderFormType) ? "Default" : orderFormType;
+            var orderForm = orderGroup.GetFirstForm(type);
 
             if (orderForm != null)
             {
@@ -33,8 +35,6 @@ namespace GALREVAN.OrderService.Business
             var orderId = orderGroup.Id;
             var customerId = orderGroup.CustomerId;
             var customerName = orderGroup.CustomerName;
-            // A null or empty type becomes "Default", as in the lookup above.
-            var type = string.IsNullOrEmpty(orderFormType) ? "Default" : orderFormType;
 
             var result = new OrderForm
             {
