@@ -38,7 +38,7 @@ namespace GALREVAN.OrderService.Business
             var strQuery = @" SELECT * FROM BaseOrderFormPayments WHERE ApplicationId=@applicationId AND OrderId=@orderId; ";
 
             conn.OpenConnectionIfNeeded();
-            var cmd = new Dictionary<string, object>
+            var parameters = new Dictionary<string, object>
             {
                 { "@applicationId", applicationId },
                 { "@orderId", orderId.AsPrimitive() }
@@ -46,7 +46,7 @@ namespace GALREVAN.OrderService.Business
 
             // ReadAsync(true) buffers every row before returning, so the reader is finished before
             // the method completes.
-            return await (await conn.QueryMultipleAsync(strQuery, cmd, commandType: CommandType.Text)).ReadAsync<BaseOrderFormPaymentEntity>(true);
+            return await (await conn.QueryMultipleAsync(strQuery, parameters, commandType: CommandType.Text)).ReadAsync<BaseOrderFormPaymentEntity>(true);
         }
 
         public override async Task<IEnumerable<BaseOrderFormPaymentEntity>> GetByOrderFormAsync(
@@ -59,12 +59,12 @@ namespace GALREVAN.OrderService.Business
             var strQuery = @" SELECT * FROM BaseOrderFormPayments WHERE ApplicationId=@applicationId AND OrderFormId=@orderFormId; ";
 
             conn.OpenConnectionIfNeeded();
-            var cmd = new Dictionary<string, object>
+            var parameters = new Dictionary<string, object>
             {
                 { "@applicationId", applicationId },
                 { "@orderFormId", orderFormId.AsPrimitive() }
             };
-            var res = await conn.QueryMultipleAsync(strQuery, cmd, commandType: CommandType.Text);
+            var res = await conn.QueryMultipleAsync(strQuery, parameters, commandType: CommandType.Text);
             return await res.ReadAsync<BaseOrderFormPaymentEntity>(true);
         }
 
@@ -78,14 +78,14 @@ namespace GALREVAN.OrderService.Business
             // application's row.
             var strQuery = @" SELECT * FROM BaseOrderFormPayments WHERE ApplicationId=@applicationId AND PaymentId=@paymentId; ";
             conn.OpenConnectionIfNeeded();
-            var cmd = new Dictionary<string, object>
+            var parameters = new Dictionary<string, object>
             {
                 { "@applicationId", applicationId },
                 { "@paymentId", id }
             };
 
             // Null when no payment matches both the application and the id.
-            return await (await conn.QueryMultipleAsync(strQuery, cmd, commandType: CommandType.Text)).ReadFirstOrDefaultAsync<BaseOrderFormPaymentEntity>();
+            return await (await conn.QueryMultipleAsync(strQuery, parameters, commandType: CommandType.Text)).ReadFirstOrDefaultAsync<BaseOrderFormPaymentEntity>();
         }
 
         public override async Task<IEnumerable<BaseOrderFormPaymentEntity>> SaveAsync(
@@ -101,7 +101,7 @@ namespace GALREVAN.OrderService.Business
             connection.OpenConnectionIfNeeded();
 
             var strQuery = string.Empty;
-            var cmd = new Dictionary<string, object>();
+            var parameters = new Dictionary<string, object>();
 
             foreach (var orderPayment in orderPayments)
             {
@@ -141,7 +141,7 @@ namespace GALREVAN.OrderService.Business
 
                 // Parameters shared by both statements. Each branch below adds @paymentId, and the
                 // insert branch also adds the creation audit fields.
-                cmd = new Dictionary<string, object>
+                parameters = new Dictionary<string, object>
                 {
                     { "@applicationId", applicationId },
                     { "@orderId", orderPayment.OrderId },
@@ -176,7 +176,7 @@ namespace GALREVAN.OrderService.Business
                 {
                     // The UPDATE matches on PaymentId alone. The id comes from the row already
                     // found under this application.
-                    cmd.Add("@paymentId", exist.PaymentId);
+                    parameters.Add("@paymentId", exist.PaymentId);
 
                     strQuery = @" UPDATE BaseOrderFormPayments SET ";
 
@@ -242,9 +242,9 @@ namespace GALREVAN.OrderService.Business
                 }
                 else
                 {
-                    cmd.Add("@createdOnDate", DateTime.UtcNow);
-                    cmd.Add("@createdByUserId", actorId);
-                    cmd.Add("@paymentId", orderPayment.PaymentId);
+                    parameters.Add("@createdOnDate", DateTime.UtcNow);
+                    parameters.Add("@createdByUserId", actorId);
+                    parameters.Add("@paymentId", orderPayment.PaymentId);
                     // On insert, the caller's object is the one returned, carrying the new
                     // PaymentId and the tracking values.
                     exist = orderPayment;
@@ -256,7 +256,7 @@ namespace GALREVAN.OrderService.Business
 
                 // ExecuteAsync returns the number of affected rows. Any other count leaves this
                 // payment out of the result without throwing.
-                if (await connection.ExecuteAsync(strQuery, cmd, commandType: CommandType.Text) == 1)
+                if (await connection.ExecuteAsync(strQuery, parameters, commandType: CommandType.Text) == 1)
                 {
                     updated.Add(exist);
                 }
