@@ -34,13 +34,13 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 		queryModel.PageSize = queryModel.PageSize.HasValue ? queryModel.PageSize.Value : 20;
 		queryModel.CurrentPage = queryModel.CurrentPage.HasValue ? queryModel.CurrentPage.Value : 1;
 
-		var baseOrders = BuildQuery(applicationId, queryModel);
+		var query = BuildQuery(applicationId, queryModel);
 		var sort = string.Empty;
 		if (!string.IsNullOrEmpty(queryModel.Sort))
 		{
 			sort = queryModel.Sort.FormatSortInput();
 		}
-		return await baseOrders.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sort);
+		return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sort);
 	}
 	public virtual async Task<IEnumerable<BaseOrderFormPaymentEntity>> ListAllAsync(Guid applicationId, OrderPaymentQueryModel queryModel)
 	{
@@ -175,7 +175,7 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 				}
 				// Every incoming payment is forced onto this order. A payment that belonged to
 				// another order of the same tenant is moved here rather than copied.
-				o.OrderId = (Guid)orderId;
+				o.OrderId = orderId;
 			});
 		}
 		return await SaveAsyncByOrder(applicationId, orderPaymentsExistIds, orderPayments, actorId);
@@ -324,20 +324,20 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 		return res;
 	}
 	#endregion
-	#region Protected mehods
-	protected virtual async Task<IEnumerable<BaseOrderFormPaymentEntity>> SaveAsyncByOrder(Guid applicationId, IEnumerable<Guid> paymentsCheckExist, IEnumerable<BaseOrderFormPaymentEntity> orderPayments, Guid actorId)
+	#region Protected methods
+	protected virtual async Task<IEnumerable<BaseOrderFormPaymentEntity>> SaveAsyncByOrder(Guid applicationId, IEnumerable<Guid> paymentIdsToRemove, IEnumerable<BaseOrderFormPaymentEntity> orderPayments, Guid actorId)
 	{
 		// Skips the delete round trip when nothing needs removing.
-		if (paymentsCheckExist.Any())
+		if (paymentIdsToRemove.Any())
 		{
-			await DeleteAsync(applicationId, paymentsCheckExist, actorId);
+			await DeleteAsync(applicationId, paymentIdsToRemove, actorId);
 		}
 		// A null list saves nothing; the order's existing payments are still removed above.
 		return await SaveAsync(applicationId, orderPayments ?? Enumerable.Empty<BaseOrderFormPaymentEntity>(), actorId);
 	}
 	protected virtual IQueryable<BaseOrderFormPaymentEntity> BuildQuery(Guid applicationId, OrderPaymentQueryModel queryModel)
 	{
-		IQueryable<BaseOrderFormPaymentEntity> baseOrders;
+		IQueryable<BaseOrderFormPaymentEntity> query;
 		if (queryModel.MetaDataQueries != null && queryModel.MetaDataQueries.Count > 0)
 		{
 			var @params = new Dictionary<string, object>();
@@ -353,11 +353,11 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 				// The JSON filter is applied only to rows whose MetadataContent is not null.
 				sqlQueryString += "AND [MetadataContent] IS NOT NULL AND " + jsonColumnFilterSQLScript;
 			}
-			baseOrders = _dataContext.BaseOrderFormPayments.FromSqlRaw(sqlQueryString, @params.ConvertToSqlParameters());
+			query = _dataContext.BaseOrderFormPayments.FromSqlRaw(sqlQueryString, @params.ConvertToSqlParameters());
 		}
 		else
 		{
-			baseOrders = _dataContext.BaseOrderFormPayments.Where(x => x.ApplicationId == applicationId);
+			query = _dataContext.BaseOrderFormPayments.Where(x => x.ApplicationId == applicationId);
 		}
 
 		// A single StatusEnumObj is merged into StatusEnumObjs so that one OR predicate covers
@@ -383,7 +383,7 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 			{
 				predicate = predicate.Or(x => x.Status == status);
 			}
-			baseOrders = baseOrders.Where(predicate);
+			query = query.Where(predicate);
 		}
 		if (queryModel.TransactionIds != null && queryModel.TransactionIds.Any())
 		{
@@ -392,7 +392,7 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 			{
 				predicate = predicate.Or(x => x.TransactionId == transactionId);
 			}
-			baseOrders = baseOrders.Where(predicate);
+			query = query.Where(predicate);
 		}
 		if (queryModel.ListTextSearch != null && queryModel.ListTextSearch.Any())
 		{
@@ -403,60 +403,60 @@ public class EfOrderPaymentRepository : IOrderPaymentRepository
 				// TransactionId.
 				predicate = predicate.Or(q => q.MetadataContent.Contains(textSearch) || q.TransactionId.Contains(textSearch));
 			}
-			baseOrders = baseOrders.Where(predicate);
+			query = query.Where(predicate);
 		}
 		if (!string.IsNullOrEmpty(queryModel.FullTextSearch))
 		{
 			var fullTextSearch = queryModel.FullTextSearch;
-			baseOrders = baseOrders.Where(q => q.MetadataContent.Contains(fullTextSearch) || q.TransactionId.Contains(fullTextSearch));
+			query = query.Where(q => q.MetadataContent.Contains(fullTextSearch) || q.TransactionId.Contains(fullTextSearch));
 		}
 		if (queryModel.RequiredTransactionId.HasValue)
 		{
 			// Only true filters. False behaves the same as leaving the value unset.
 			if (queryModel.RequiredTransactionId.Value == true)
 			{
-				baseOrders = baseOrders.Where(x => !string.IsNullOrWhiteSpace(x.TransactionId));
+				query = query.Where(x => !string.IsNullOrWhiteSpace(x.TransactionId));
 			}
 		}
 		if (queryModel.PaymentMethodId.HasValue)
 		{
-			baseOrders = baseOrders.Where(x =>
+			query = query.Where(x =>
 					x.PaymentMethodId == queryModel.PaymentMethodId);
 		}
 		if (queryModel.PaymentType.HasValue)
 		{
-			baseOrders = baseOrders.Where(x =>
+			query = query.Where(x =>
 					x.PaymentType == queryModel.PaymentType);
 		}
 		// Case-insensitive match, done by lower-casing both sides.
 		if (!string.IsNullOrEmpty(queryModel.CustomerId))
 		{
-			baseOrders = baseOrders.Where(x =>
+			query = query.Where(x =>
 					x.CustomerId.ToLower() == queryModel.CustomerId.ToLower());
 		}
 		// Compares calendar dates only, and both bounds are inclusive. A FromDate and ToDate of
 		// the same day keep every payment submitted on that day, whatever its time.
 		if (queryModel.FromDate.HasValue)
 		{
-			baseOrders = baseOrders.Where(x =>
+			query = query.Where(x =>
 					x.SubmittedTime.Date >= queryModel.FromDate.Value.Date);
 		}
 		if (queryModel.ToDate.HasValue)
 		{
-			baseOrders = baseOrders.Where(x =>
+			query = query.Where(x =>
 					x.SubmittedTime.Date <= queryModel.ToDate.Value.Date);
 		}
 		if (queryModel.OrderId.HasValue)
 		{
-			baseOrders = baseOrders.Where(x => x.OrderId == queryModel.OrderId);
+			query = query.Where(x => x.OrderId == queryModel.OrderId);
 		}
 		// Newest payments come first by default. An explicit Sort is applied by GetPagedAsync
 		// instead. ListAllAsync gets no ordering when Sort is set.
 		if (string.IsNullOrEmpty(queryModel.Sort))
 		{
-			baseOrders = baseOrders.OrderByDescending(x => x.SubmittedTime);
+			query = query.OrderByDescending(x => x.SubmittedTime);
 		}
-		return baseOrders;
+		return query;
 	}
 	#endregion
 }
