@@ -85,8 +85,7 @@ namespace GALREVAN.OrderService.Business
             parameters["@id"] = id;
 
             var query = await dbConnection.QueryMultipleAsync(queryString, parameters, commandType: CommandType.Text);
-            var order = await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
-            return order;
+            return await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
         }
 
         public override async Task<BaseOrderEntity> FindAsync(Guid applicationId, string orderNumber)
@@ -100,8 +99,7 @@ namespace GALREVAN.OrderService.Business
             parameters["@orderNumber"] = orderNumber;
 
             var query = await dbConnection.QueryMultipleAsync(queryString, parameters, commandType: CommandType.Text);
-            var order = await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
-            return order;
+            return await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
         }
 
         public override async Task<BaseOrderEntity> FindByUserAsync(Guid applicationId, Guid id, string customerId)
@@ -118,8 +116,7 @@ namespace GALREVAN.OrderService.Business
             parameters["@customerId"] = customerId;
 
             var query = await dbConnection.QueryMultipleAsync(queryString, parameters, commandType: CommandType.Text);
-            var order = await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
-            return order;
+            return await query.ReadFirstOrDefaultAsync<BaseOrderEntity>();
         }
 
         public override async Task<Guid?> FindCartIdByUserAsync(Guid applicationId, string cartType, string customerId)
@@ -136,8 +133,7 @@ namespace GALREVAN.OrderService.Business
             var query = await dbConnection.QueryMultipleAsync(queryString, parameters, commandType: CommandType.Text);
             // Reads the first column of the first matching row as a nullable Guid. The result is
             // null when the customer has no order of this type.
-            var orderId = await query.ReadFirstOrDefaultAsync<Guid?>();
-            return orderId;
+            return await query.ReadFirstOrDefaultAsync<Guid?>();
         }
 
         public override async Task<BaseOrderEntity> SaveAsync(Guid applicationId, BaseOrderEntity order, Guid actorId)
@@ -303,8 +299,7 @@ namespace GALREVAN.OrderService.Business
 
             // Returns null when no row matched the application and Id, and in that case nothing is
             // deleted.
-            var deletedOrder = await dbConnection.QueryFirstOrDefaultAsync<BaseOrderEntity>(queryString, param: parameters, commandType: CommandType.Text);
-            return deletedOrder;
+            return await dbConnection.QueryFirstOrDefaultAsync<BaseOrderEntity>(queryString, param: parameters, commandType: CommandType.Text);
         }
     }
 }

@@ -77,9 +77,7 @@ namespace GALREVAN.OrderService.Business
 
             // CurrentPage and PageSize are never null here because the defaults were applied
             // above.
-            var retData = await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortBy);
-
-            return retData;
+            return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortBy);
         }
 
         public virtual async Task<IEnumerable<BaseOrderFormEntity>> GetByOrderAsync(Guid applicationId, Guid orderId)

@@ -42,9 +42,7 @@ namespace GALREVAN.OrderService.Business
             queryModel.CurrentPage = 1;
             queryModel.PageSize = 9999;
 
-            var baseOrderEntities = await this.BuildQuery(applicationId, queryModel).ToListAsync();
-
-            return baseOrderEntities;
+            return await this.BuildQuery(applicationId, queryModel).ToListAsync();
         }
 
         public virtual async Task<Pagination<Guid>> GetAllOrderIdsAsync(Guid applicationId, BaseOrderQueryModel queryModel)
@@ -68,9 +66,7 @@ namespace GALREVAN.OrderService.Business
             }
 
             // An empty sortByStr leaves the ordering applied above in effect.
-            var baseOrderEntities = await query.GetIdsPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
-
-            return baseOrderEntities;
+            return await query.GetIdsPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
         }
 
         public virtual async Task<Pagination<BaseOrderEntity>> GetAllAsync(Guid applicationId, BaseOrderQueryModel queryModel)
@@ -91,9 +87,7 @@ namespace GALREVAN.OrderService.Business
                 sortByStr = QueryUtils.FormatSortInput(queryModel.Sort);
             }
 
-            var baseOrderEntities = await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
-
-            return baseOrderEntities;
+            return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
         }
 
         public virtual async Task<OrderGroupEntity> FindOrderGroupDetailAsync(Guid applicationId, Guid orderId)
@@ -170,8 +164,7 @@ namespace GALREVAN.OrderService.Business
         {
             // Id is a non-nullable Guid here, so when no cart matches the result is Guid.Empty,
             // not null.
-            var result = await this._dataContext.BaseOrders.AsNoTracking().Where(x => x.ApplicationId == applicationId && x.Type == cartType && x.CustomerId == customerId).Select(x => x.Id).FirstOrDefaultAsync();
-            return result;
+            return await this._dataContext.BaseOrders.AsNoTracking().Where(x => x.ApplicationId == applicationId && x.Type == cartType && x.CustomerId == customerId).Select(x => x.Id).FirstOrDefaultAsync();
         }
 
         /// <summary>

@@ -62,17 +62,14 @@ namespace GALREVAN.OrderService.Business
 
         public virtual async Task<IEnumerable<BaseOrderLineItemEntity>> GetByOrderFormAsync(Guid applicationId, Guid orderFormId)
         {
-            var records = await _dataContext.BaseOrderLineItems.AsNoTracking()
+            return await _dataContext.BaseOrderLineItems.AsNoTracking()
                     .Where(x => x.ApplicationId == applicationId && x.OrderFormId == orderFormId).ToListAsync();
-            return records;
         }
 
         public virtual async Task<IEnumerable<BaseOrderLineItemEntity>> GetByOrderAsync(Guid applicationId, Guid orderId)
         {
-            var records = await _dataContext.BaseOrderLineItems.AsNoTracking()
+            return await _dataContext.BaseOrderLineItems.AsNoTracking()
                     .Where(x => x.ApplicationId == applicationId && x.OrderId == orderId).ToListAsync();
-
-            return records;
         }
 
         /// <summary>
@@ -81,32 +78,26 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public virtual async Task<BaseOrderLineItemEntity> GetByOrderAndOrderFormAsync(Guid applicationId, Guid orderId, Guid orderFormId, string itemId)
         {
-            var records = await _dataContext.BaseOrderLineItems.AsNoTracking()
+            return await _dataContext.BaseOrderLineItems.AsNoTracking()
                 .Where(x => x.ApplicationId == applicationId && x.OrderId == orderId && x.OrderFormId == orderFormId && x.ItemId == itemId)
                 .FirstOrDefaultAsync();
-
-            return records;
         }
 
         public virtual async Task<BaseOrderLineItemEntity> GetByOrderAndOrderFormAsync(Guid applicationId, Guid orderId, Guid orderFormId, Guid lineItemId)
         {
-            var records = await _dataContext.BaseOrderLineItems.AsNoTracking()
+            return await _dataContext.BaseOrderLineItems.AsNoTracking()
                 .Where(x => x.ApplicationId == applicationId && x.OrderId == orderId && x.OrderFormId == orderFormId && x.LineItemId == lineItemId)
                 .FirstOrDefaultAsync();
-
-            return records;
         }
 
         public virtual async Task<BaseOrderLineItemEntity> FindAsync(Guid applicationId, Guid id)
         {
-            var item = await _dataContext.BaseOrderLineItems.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.LineItemId == id);
-            return item;
+            return await _dataContext.BaseOrderLineItems.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.LineItemId == id);
         }
 
         public virtual async Task<BaseOrderLineItemEntity> FindByOrderAsync(Guid applicationId, Guid id, Guid orderId)
         {
-            var item = await _dataContext.BaseOrderLineItems.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.LineItemId == id && x.OrderId == orderId);
-            return item;
+            return await _dataContext.BaseOrderLineItems.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.LineItemId == id && x.OrderId == orderId);
         }
 
         /// <summary>
@@ -160,13 +151,11 @@ namespace GALREVAN.OrderService.Business
 
                 if (exists is null)
                 {
-                    var orderItem = lineItem;
-                    orderItem.ApplicationId = applicationId;
                     // A new row gets both create and update stamps from the same actor.
-                    orderItem.CreateTracking(actorId);
-                    orderItem.UpdateTracking(actorId);
+                    lineItem.CreateTracking(actorId);
+                    lineItem.UpdateTracking(actorId);
 
-                    _dataContext.BaseOrderLineItems.Add(orderItem);
+                    _dataContext.BaseOrderLineItems.Add(lineItem);
                     updated.Add(lineItem);
 
                     continue;
