@@ -60,7 +60,7 @@ namespace GALREVAN.OrderService.Business
             if (!string.IsNullOrWhiteSpace(queryModel.FullTextSearch))
             {
                 string fullTextSearch = queryModel.FullTextSearch;
-                query = query.Where((BaseOrderFormEntity q) => q.MetadataContent.Contains(fullTextSearch));
+                query = query.Where(q => q.MetadataContent.Contains(fullTextSearch));
             }
 
             var sortBy = string.Empty;

@@ -117,8 +117,8 @@ namespace GALREVAN.OrderService.Business
             }
 
             Dictionary<string, object> propDict = new Dictionary<string, object>();
-            propDict[$@"@orderId"] = orderId;
-            propDict[$@"@applicationId"] = applicationId;
+            propDict["@orderId"] = orderId;
+            propDict["@applicationId"] = applicationId;
             // The connection belongs to the DbContext and may already be open. It is opened only
             // when needed, so the context's own state is not disturbed.
             sqlConnection.OpenConnectionIfNeeded();
@@ -401,17 +401,17 @@ namespace GALREVAN.OrderService.Business
             {
                 var param = new Dictionary<string, object>();
                 var filterMetaData = queryModel.BuildMetadataQuery<BaseOrderEntity>(param);
-                string baseOrderMetadataByMetaDataKeysWithHeirarchySql = $@"SELECT * FROM dbo.{BaseOrderTableName} WHERE [ApplicationId]=@ApplicationId ";
+                string sql = $@"SELECT * FROM dbo.{BaseOrderTableName} WHERE [ApplicationId]=@ApplicationId ";
                 // TryAdd keeps any @ApplicationId value that BuildMetadataQuery may already have
                 // put in param.
                 param.TryAdd("@ApplicationId", applicationId.ToString());
                 if (!string.IsNullOrEmpty(filterMetaData))
                 {
-                    baseOrderMetadataByMetaDataKeysWithHeirarchySql += $@" AND {filterMetaData}";
+                    sql += $@" AND {filterMetaData}";
                 }
 
                 var parameters = param.ConvertToSqlParameters();
-                query = this._dataContext.BaseOrders.FromSqlRaw(baseOrderMetadataByMetaDataKeysWithHeirarchySql, parameters);
+                query = this._dataContext.BaseOrders.FromSqlRaw(sql, parameters);
             }
             else
             {
