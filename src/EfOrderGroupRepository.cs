@@ -173,81 +173,81 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public virtual async Task<BaseOrderEntity> SaveAsync(Guid applicationId, BaseOrderEntity order, Guid actorId)
         {
-            BaseOrderEntity existCart = null;
+            BaseOrderEntity existOrder = null;
             if (!string.IsNullOrWhiteSpace(order.OrderNumber))
             {
-                existCart = await this.FindAsync(applicationId, order.OrderNumber);
+                existOrder = await this.FindAsync(applicationId, order.OrderNumber);
             }
 
-            if (existCart == null && order.Id != Guid.Empty)
+            if (existOrder == null && order.Id != Guid.Empty)
             {
-                existCart = await this.FindAsync(applicationId, order.Id);
+                existOrder = await this.FindAsync(applicationId, order.Id);
             }
 
             // A new Guid is generated only when nothing matched and no Id was given. A non-empty
             // Id that matched nothing is kept and used for the insert.
-            if (existCart == null && order.Id == Guid.Empty)
+            if (existOrder == null && order.Id == Guid.Empty)
             {
                 order.Id = Guid.NewGuid();
             }
 
             // On update every listed field is overwritten, including with nulls. ApplicationId,
             // CreatedOnDate and CreatedByUserId are left as stored.
-            if (existCart != null)
+            if (existOrder != null)
             {
-                existCart.Name = order.Name;
-                existCart.Type = order.Type;
-                existCart.CustomerId = order.CustomerId;
-                existCart.CustomerName = order.CustomerName;
-                existCart.Description = order.Description;
-                existCart.OrderNumber = order.OrderNumber;
-                existCart.DisplayName = order.DisplayName;
-                existCart.AddressId = order.AddressId;
-                existCart.SupplierAddressId = order.SupplierAddressId;
-                existCart.CustomerAddressId = order.CustomerAddressId;
-                existCart.BillingCurrency = order.BillingCurrency;
-                existCart.StatusEnumObj = order.StatusEnumObj;
+                existOrder.Name = order.Name;
+                existOrder.Type = order.Type;
+                existOrder.CustomerId = order.CustomerId;
+                existOrder.CustomerName = order.CustomerName;
+                existOrder.Description = order.Description;
+                existOrder.OrderNumber = order.OrderNumber;
+                existOrder.DisplayName = order.DisplayName;
+                existOrder.AddressId = order.AddressId;
+                existOrder.SupplierAddressId = order.SupplierAddressId;
+                existOrder.CustomerAddressId = order.CustomerAddressId;
+                existOrder.BillingCurrency = order.BillingCurrency;
+                existOrder.StatusEnumObj = order.StatusEnumObj;
 
-                existCart.OrderFormsTotal = order.OrderFormsTotal;
-                existCart.CustomTermEndDate = order.CustomTermEndDate;
-                existCart.LastPaymentDate = order.LastPaymentDate;
-                existCart.OrderDate = order.OrderDate;
+                existOrder.OrderFormsTotal = order.OrderFormsTotal;
+                existOrder.CustomTermEndDate = order.CustomTermEndDate;
+                existOrder.LastPaymentDate = order.LastPaymentDate;
+                existOrder.OrderDate = order.OrderDate;
 
-                existCart.MetaContentType = order.MetaContentType;
-                existCart.MetadataContentObjs = order.MetadataContentObjs;
-                existCart.MetadataObjs = order.MetadataObjs;
-                existCart.LabelsObjs = order.LabelsObjs;
-                existCart.WorkflowState = order.WorkflowState;
-                existCart.IsSync = order.IsSync;
-                existCart.CreatedChannel = order.CreatedChannel;
+                existOrder.MetaContentType = order.MetaContentType;
+                existOrder.MetadataContentObjs = order.MetadataContentObjs;
+                existOrder.MetadataObjs = order.MetadataObjs;
+                existOrder.LabelsObjs = order.LabelsObjs;
+                existOrder.WorkflowState = order.WorkflowState;
+                existOrder.IsSync = order.IsSync;
+                existOrder.CreatedChannel = order.CreatedChannel;
 
-                existCart.LastModifiedOnDate = DateTime.UtcNow;
-                existCart.LastModifiedByUserId = actorId;
-                // existCart was loaded untracked, so Update attaches it and marks all columns
+                existOrder.LastModifiedOnDate = DateTime.UtcNow;
+                existOrder.LastModifiedByUserId = actorId;
+                // existOrder was loaded untracked, so Update attaches it and marks all columns
                 // modified.
-                this._dataContext.BaseOrders.Update(existCart);
+                this._dataContext.BaseOrders.Update(existOrder);
             }
             else
             {
-                existCart = order;
-                existCart.ApplicationId = applicationId;
+                existOrder = order;
+                existOrder.ApplicationId = applicationId;
 
                 // A creation date supplied by the caller is kept. Only a missing one is stamped
                 // with the current UTC time.
-                if (!existCart.CreatedOnDate.HasValue)
+                if (!existOrder.CreatedOnDate.HasValue)
                 {
-                    existCart.CreatedOnDate = DateTime.UtcNow;
+                    existOrder.CreatedOnDate = DateTime.UtcNow;
                 }
 
-                existCart.CreatedByUserId = actorId;
-                existCart.LastModifiedOnDate = DateTime.UtcNow;
-                existCart.LastModifiedByUserId = actorId;
-                this._dataContext.BaseOrders.Add(existCart);
+                existOrder.CreatedByUserId = actorId;
+                existOrder.LastModifiedOnDate = DateTime.UtcNow;
+                existOrder.LastModifiedByUserId = actorId;
+                this._dataContext.BaseOrders.Add(existOrder);
             }
 
             await this._dataContext.SaveChangesAsync();
 
-            return existCart;
+            return existOrder;
         }
 
         public virtual async Task<BaseOrderEntity> DeleteAsync(Guid applicationId, Guid id, Guid actorId)
