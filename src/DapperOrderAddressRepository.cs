@@ -135,7 +135,7 @@ namespace GALREVAN.OrderService.Business
 
             foreach (var address in addresses)
             {
-                var exist = null as BaseOrderAddressEntity;
+                BaseOrderAddressEntity exist = null;
 
                 // An empty OrderId throws before anything is written for that address.
                 if (address.OrderId == Guid.Empty)
@@ -300,7 +300,7 @@ namespace GALREVAN.OrderService.Business
             foreach (var address in addresses)
             {
                 bool isNew = false;
-                var exist = null as BaseOrderAddressEntity;
+                BaseOrderAddressEntity exist = null;
 
                 // A missing or empty OrderId throws before SaveChangesAsync runs, so nothing from
                 // the batch is saved.
