@@ -42,9 +42,7 @@ namespace GALREVAN.OrderService.Business
             queryModel.CurrentPage = 1;
             queryModel.PageSize = 9999;
 
-            var baseOrderEntities = await this.BuildQuery(applicationId, queryModel).ToListAsync();
-
-            return baseOrderEntities;
+            return await this.BuildQuery(applicationId, queryModel).ToListAsync();
         }
 
         public virtual async Task<Pagination<Guid>> GetAllOrderIdsAsync(Guid applicationId, BaseOrderQueryModel queryModel)
@@ -68,9 +66,7 @@ namespace GALREVAN.OrderService.Business
             }
 
             // An empty sortByStr leaves the ordering applied above in effect.
-            var baseOrderEntities = await query.GetIdsPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
-
-            return baseOrderEntities;
+            return await query.GetIdsPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
         }
 
         public virtual async Task<Pagination<BaseOrderEntity>> GetAllAsync(Guid applicationId, BaseOrderQueryModel queryModel)
@@ -91,9 +87,7 @@ namespace GALREVAN.OrderService.Business
                 sortByStr = QueryUtils.FormatSortInput(queryModel.Sort);
             }
 
-            var baseOrderEntities = await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
-
-            return baseOrderEntities;
+            return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortByStr);
         }
 
         public virtual async Task<OrderGroupEntity> FindOrderGroupDetailAsync(Guid applicationId, Guid orderId)
@@ -123,8 +117,8 @@ namespace GALREVAN.OrderService.Business
             }
 
             Dictionary<string, object> propDict = new Dictionary<string, object>();
-            propDict[$@"@orderId"] = orderId;
-            propDict[$@"@applicationId"] = applicationId;
+            propDict["@orderId"] = orderId;
+            propDict["@applicationId"] = applicationId;
             // The connection belongs to the DbContext and may already be open. It is opened only
             // when needed, so the context's own state is not disturbed.
             sqlConnection.OpenConnectionIfNeeded();
@@ -170,8 +164,7 @@ namespace GALREVAN.OrderService.Business
         {
             // Id is a non-nullable Guid here, so when no cart matches the result is Guid.Empty,
             // not null.
-            var result = await this._dataContext.BaseOrders.AsNoTracking().Where(x => x.ApplicationId == applicationId && x.Type == cartType && x.CustomerId == customerId).Select(x => x.Id).FirstOrDefaultAsync();
-            return result;
+            return await this._dataContext.BaseOrders.AsNoTracking().Where(x => x.ApplicationId == applicationId && x.Type == cartType && x.CustomerId == customerId).Select(x => x.Id).FirstOrDefaultAsync();
         }
 
         /// <summary>
@@ -180,81 +173,81 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public virtual async Task<BaseOrderEntity> SaveAsync(Guid applicationId, BaseOrderEntity order, Guid actorId)
         {
-            BaseOrderEntity existCart = null;
+            BaseOrderEntity existOrder = null;
             if (!string.IsNullOrWhiteSpace(order.OrderNumber))
             {
-                existCart = await this.FindAsync(applicationId, order.OrderNumber);
+                existOrder = await this.FindAsync(applicationId, order.OrderNumber);
             }
 
-            if (existCart == null && order.Id != Guid.Empty)
+            if (existOrder == null && order.Id != Guid.Empty)
             {
-                existCart = await this.FindAsync(applicationId, order.Id);
+                existOrder = await this.FindAsync(applicationId, order.Id);
             }
 
             // A new Guid is generated only when nothing matched and no Id was given. A non-empty
             // Id that matched nothing is kept and used for the insert.
-            if (existCart == null && order.Id == Guid.Empty)
+            if (existOrder == null && order.Id == Guid.Empty)
             {
                 order.Id = Guid.NewGuid();
             }
 
             // On update every listed field is overwritten, including with nulls. ApplicationId,
             // CreatedOnDate and CreatedByUserId are left as stored.
-            if (existCart != null)
+            if (existOrder != null)
             {
-                existCart.Name = order.Name;
-                existCart.Type = order.Type;
-                existCart.CustomerId = order.CustomerId;
-                existCart.CustomerName = order.CustomerName;
-                existCart.Description = order.Description;
-                existCart.OrderNumber = order.OrderNumber;
-                existCart.DisplayName = order.DisplayName;
-                existCart.AddressId = order.AddressId;
-                existCart.SupplierAddressId = order.SupplierAddressId;
-                existCart.CustomerAddressId = order.CustomerAddressId;
-                existCart.BillingCurrency = order.BillingCurrency;
-                existCart.StatusEnumObj = order.StatusEnumObj;
+                existOrder.Name = order.Name;
+                existOrder.Type = order.Type;
+                existOrder.CustomerId = order.CustomerId;
+                existOrder.CustomerName = order.CustomerName;
+                existOrder.Description = order.Description;
+                existOrder.OrderNumber = order.OrderNumber;
+                existOrder.DisplayName = order.DisplayName;
+                existOrder.AddressId = order.AddressId;
+                existOrder.SupplierAddressId = order.SupplierAddressId;
+                existOrder.CustomerAddressId = order.CustomerAddressId;
+                existOrder.BillingCurrency = order.BillingCurrency;
+                existOrder.StatusEnumObj = order.StatusEnumObj;
 
-                existCart.OrderFormsTotal = order.OrderFormsTotal;
-                existCart.CustomTermEndDate = order.CustomTermEndDate;
-                existCart.LastPaymentDate = order.LastPaymentDate;
-                existCart.OrderDate = order.OrderDate;
+                existOrder.OrderFormsTotal = order.OrderFormsTotal;
+                existOrder.CustomTermEndDate = order.CustomTermEndDate;
+                existOrder.LastPaymentDate = order.LastPaymentDate;
+                existOrder.OrderDate = order.OrderDate;
 
-                existCart.MetaContentType = order.MetaContentType;
-                existCart.MetadataContentObjs = order.MetadataContentObjs;
-                existCart.MetadataObjs = order.MetadataObjs;
-                existCart.LabelsObjs = order.LabelsObjs;
-                existCart.WorkflowState = order.WorkflowState;
-                existCart.IsSync = order.IsSync;
-                existCart.CreatedChannel = order.CreatedChannel;
+                existOrder.MetaContentType = order.MetaContentType;
+                existOrder.MetadataContentObjs = order.MetadataContentObjs;
+                existOrder.MetadataObjs = order.MetadataObjs;
+                existOrder.LabelsObjs = order.LabelsObjs;
+                existOrder.WorkflowState = order.WorkflowState;
+                existOrder.IsSync = order.IsSync;
+                existOrder.CreatedChannel = order.CreatedChannel;
 
-                existCart.LastModifiedOnDate = DateTime.UtcNow;
-                existCart.LastModifiedByUserId = actorId;
-                // existCart was loaded untracked, so Update attaches it and marks all columns
+                existOrder.LastModifiedOnDate = DateTime.UtcNow;
+                existOrder.LastModifiedByUserId = actorId;
+                // existOrder was loaded untracked, so Update attaches it and marks all columns
                 // modified.
-                this._dataContext.BaseOrders.Update(existCart);
+                this._dataContext.BaseOrders.Update(existOrder);
             }
             else
             {
-                existCart = order;
-                existCart.ApplicationId = applicationId;
+                existOrder = order;
+                existOrder.ApplicationId = applicationId;
 
                 // A creation date supplied by the caller is kept. Only a missing one is stamped
                 // with the current UTC time.
-                if (!existCart.CreatedOnDate.HasValue)
+                if (!existOrder.CreatedOnDate.HasValue)
                 {
-                    existCart.CreatedOnDate = DateTime.UtcNow;
+                    existOrder.CreatedOnDate = DateTime.UtcNow;
                 }
 
-                existCart.CreatedByUserId = actorId;
-                existCart.LastModifiedOnDate = DateTime.UtcNow;
-                existCart.LastModifiedByUserId = actorId;
-                this._dataContext.BaseOrders.Add(existCart);
+                existOrder.CreatedByUserId = actorId;
+                existOrder.LastModifiedOnDate = DateTime.UtcNow;
+                existOrder.LastModifiedByUserId = actorId;
+                this._dataContext.BaseOrders.Add(existOrder);
             }
 
             await this._dataContext.SaveChangesAsync();
 
-            return existCart;
+            return existOrder;
         }
 
         public virtual async Task<BaseOrderEntity> DeleteAsync(Guid applicationId, Guid id, Guid actorId)
@@ -408,17 +401,17 @@ namespace GALREVAN.OrderService.Business
             {
                 var param = new Dictionary<string, object>();
                 var filterMetaData = queryModel.BuildMetadataQuery<BaseOrderEntity>(param);
-                string baseOrderMetadataByMetaDataKeysWithHeirarchySql = $@"SELECT * FROM dbo.{BaseOrderTableName} WHERE [ApplicationId]=@ApplicationId ";
+                string sql = $@"SELECT * FROM dbo.{BaseOrderTableName} WHERE [ApplicationId]=@ApplicationId ";
                 // TryAdd keeps any @ApplicationId value that BuildMetadataQuery may already have
                 // put in param.
                 param.TryAdd("@ApplicationId", applicationId.ToString());
                 if (!string.IsNullOrEmpty(filterMetaData))
                 {
-                    baseOrderMetadataByMetaDataKeysWithHeirarchySql += $@" AND {filterMetaData}";
+                    sql += $@" AND {filterMetaData}";
                 }
 
                 var parameters = param.ConvertToSqlParameters();
-                query = this._dataContext.BaseOrders.FromSqlRaw(baseOrderMetadataByMetaDataKeysWithHeirarchySql, parameters);
+                query = this._dataContext.BaseOrders.FromSqlRaw(sql, parameters);
             }
             else
             {
