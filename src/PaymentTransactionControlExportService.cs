@@ -260,15 +260,15 @@ namespace GALREVAN.OrderService.Business
         {
             switch (status)
             {
-                case PaymentStatusEnum.PaymentPostponed:
+                case PaymentStatusEnum.Hold:
                     return "Tạm hoãn thanh toán";
-                case PaymentStatusEnum.PaymentStarted:
+                case PaymentStatusEnum.Pending:
                     return "Đang thanh toán";
-                case PaymentStatusEnum.PaymentFailure:
+                case PaymentStatusEnum.Failed:
                     return "Thanh toán thất bại";
-                case PaymentStatusEnum.PaymentFinish:
+                case PaymentStatusEnum.Success:
                     return "Đã thanh toán";
-                case PaymentStatusEnum.SessionFinish:
+                case PaymentStatusEnum.Reconciled:
                     return "Giao dịch đã đối soát";
                 default:
                     return "Không xác định";

@@ -269,11 +269,11 @@ public class PaymentTransactionControlExportService : IPaymentTransactionControl
     private string TranslatePaymentStatusToVietnamese(PaymentStatusEnum status) =>
         status switch
         {
-            PaymentStatusEnum.PaymentDefer => "Tạm hoãn thanh toán",
-            PaymentStatusEnum.Paying => "Đang thanh toán",
+            PaymentStatusEnum.Hold => "Tạm hoãn thanh toán",
+            PaymentStatusEnum.Pending => "Đang thanh toán",
             PaymentStatusEnum.Failed => "Thanh toán thất bại",
             PaymentStatusEnum.Success => "Đã thanh toán",
-            PaymentStatusEnum.PaymentOnline => "Giao dịch đã đối soát",
+            PaymentStatusEnum.Reconciled => "Giao dịch đã đối soát",
             _ => "Không xác định"
         };
 }
