@@ -46,9 +46,9 @@ namespace GALREVAN.OrderService.Business
             }
 
             var memoryStream = new MemoryStream();
-            var pathTemplateFile = _environment.WebRootPath;
-            var file = Path.Combine(pathTemplateFile, "TemplateFile", "2.Template_doi_soat_giao_dich.xlsx");
-            var excelFileStreamPath = Path.Combine(pathTemplateFile, "TemplateFile", $"2.Template_doi_soat_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
+            var webRootPath = _environment.WebRootPath;
+            var file = Path.Combine(webRootPath, "TemplateFile", "2.Template_doi_soat_giao_dich.xlsx");
+            var excelFileStreamPath = Path.Combine(webRootPath, "TemplateFile", $"2.Template_doi_soat_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
             // The template is copied to a working file of this export's own and opened from there,
             // so the template on disk is never written to and concurrent exports never share a
             // working file.

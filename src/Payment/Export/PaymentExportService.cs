@@ -33,9 +33,9 @@ namespace GALREVAN.OrderService.Business.Payment.Export
 
 			MemoryStream memoryStream = new MemoryStream();
 			// lấy đường dẫn tới template excel file
-			var contentRootPath = _environment.WebRootPath;
-            var pathToFile = Path.Combine(contentRootPath, "TemplateFile", "1.Template_bao_cao_thong_ke_giao_dich.xlsx");
-			var pathToFileVitural = Path.Combine(contentRootPath, "TemplateFile", $"1.Template_bao_cao_thong_ke_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
+			var webRootPath = _environment.WebRootPath;
+            var pathToFile = Path.Combine(webRootPath, "TemplateFile", "1.Template_bao_cao_thong_ke_giao_dich.xlsx");
+			var pathToFileVitural = Path.Combine(webRootPath, "TemplateFile", $"1.Template_bao_cao_thong_ke_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
 
 			// The template is copied first so the workbook is opened from the copy, and the stored
 			// template file itself is not the one opened. Each export has a copy of its own, so
@@ -50,8 +50,8 @@ namespace GALREVAN.OrderService.Business.Payment.Export
 				IWorksheet _worksheet;
 				_worksheet = _workbook.Worksheets[0];
 				//Tạo style cho bảng
-				IStyle TableHeader = CreateStyleTableRow(_workbook);
-				IStyle cellStyleToConvert = CreateStyleFontTimesNewRoman(_workbook);
+				IStyle tableRow = CreateStyleTableRow(_workbook);
+				IStyle fontTimesNewRoman = CreateStyleFontTimesNewRoman(_workbook);
 				//Ghi tiêu đề cho BC
 				var a1 = _worksheet.Range["A1"];
 				// Each set bound is appended to the title already in cell A1, converted to local
@@ -73,19 +73,19 @@ namespace GALREVAN.OrderService.Business.Payment.Export
 						// Every cell in the row shares one named style object, so setting the
 						// alignment on one cell's style may change that shared style rather than
 						// this cell alone.
-						_worksheet.Range[$"A{i + numRow}"].CellStyle = TableHeader;
+						_worksheet.Range[$"A{i + numRow}"].CellStyle = tableRow;
 						_worksheet.Range[$"A{i + numRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignLeft;
 						//B. mã đơn hàng
 						_worksheet.Range[$"B{i + numRow}"].Text = payment.GetMetadataValue("OrderNumber");
-						_worksheet.Range[$"B{i + numRow}"].CellStyle = TableHeader;
+						_worksheet.Range[$"B{i + numRow}"].CellStyle = tableRow;
 						_worksheet.Range[$"B{i + numRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignLeft;
 						//C. khách hàng
 						_worksheet.Range[$"C{i + numRow}"].Text = payment.CustomerName;
-						_worksheet.Range[$"C{i + numRow}"].CellStyle = TableHeader;
+						_worksheet.Range[$"C{i + numRow}"].CellStyle = tableRow;
 						_worksheet.Range[$"C{i + numRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignLeft;
 						//D. loại yêu cầu
 						_worksheet.Range[$"D{i + numRow}"].Text = payment.Description;
-						_worksheet.Range[$"D{i + numRow}"].CellStyle = TableHeader;
+						_worksheet.Range[$"D{i + numRow}"].CellStyle = tableRow;
 						_worksheet.Range[$"D{i + numRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignLeft;
 						//E. số tiền
 						_worksheet.Range[$"E{i + numRow}"].Number = (double)payment.Amount;
@@ -94,12 +94,12 @@ namespace GALREVAN.OrderService.Business.Payment.Export
 						_worksheet.Range[$"E{i + numRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
 						//F. ngày gửi
 						_worksheet.Range[$"F{i + numRow}"].Text = payment.SubmittedTime.ToLocalTime().ToString("HH:mm, dd/MM/yyyy");
-						_worksheet.Range[$"F{i + numRow}"].CellStyle = TableHeader;
+						_worksheet.Range[$"F{i + numRow}"].CellStyle = tableRow;
 						_worksheet.Range[$"F{i + numRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
 
 						// Column G holds the status translated to Vietnamese.
 						_worksheet.Range[$"G{i + numRow}"].Text = TranslateStatusToVietnamese(payment.StatusEnumObj);
-						_worksheet.Range[$"G{i + numRow}"].CellStyle = TableHeader;
+						_worksheet.Range[$"G{i + numRow}"].CellStyle = tableRow;
 						_worksheet.Range[$"G{i + numRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
 					}
 				}
