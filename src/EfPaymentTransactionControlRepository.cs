@@ -26,10 +26,9 @@ namespace GALREVAN.OrderService.Business
         public virtual async Task<IEnumerable<OrderFormPaymentTransactionControlEntity>> GetAllByPeriodAsync(
             Guid applicationId, Guid periodId)
         {
-            var result = await _dataContext.OrderFormPaymentTransactionControl.AsNoTracking()
+            return await _dataContext.OrderFormPaymentTransactionControl.AsNoTracking()
                 .Where(x => x.ApplicationId == applicationId && x.PeriodId == periodId)
                 .ToListAsync();
-            return result;
         }
 
         /// <summary>
