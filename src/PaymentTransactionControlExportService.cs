@@ -46,9 +46,9 @@ namespace GALREVAN.OrderService.Business
             }
 
             var memoryStream = new MemoryStream();
-            var pathTemplateFile = _environment.WebRootPath;
-            var file = Path.Combine(pathTemplateFile, "TemplateFile", "2.Template_doi_soat_giao_dich.xlsx");
-            var excelFileStreamPath = Path.Combine(pathTemplateFile, "TemplateFile", $"2.Template_doi_soat_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
+            var webRootPath = _environment.WebRootPath;
+            var file = Path.Combine(webRootPath, "TemplateFile", "2.Template_doi_soat_giao_dich.xlsx");
+            var excelFileStreamPath = Path.Combine(webRootPath, "TemplateFile", $"2.Template_doi_soat_giao_dich_virtual_{Guid.NewGuid()}.xlsx");
             // The template is copied to a working file of this export's own and opened from there,
             // so the template on disk is never written to and concurrent exports never share a
             // working file.
@@ -260,15 +260,15 @@ namespace GALREVAN.OrderService.Business
         {
             switch (status)
             {
-                case PaymentStatusEnum.PaymentPostponed:
+                case PaymentStatusEnum.Hold:
                     return "Tạm hoãn thanh toán";
-                case PaymentStatusEnum.PaymentStarted:
+                case PaymentStatusEnum.Pending:
                     return "Đang thanh toán";
-                case PaymentStatusEnum.PaymentFailure:
+                case PaymentStatusEnum.Failed:
                     return "Thanh toán thất bại";
-                case PaymentStatusEnum.PaymentFinish:
+                case PaymentStatusEnum.Success:
                     return "Đã thanh toán";
-                case PaymentStatusEnum.SessionFinish:
+                case PaymentStatusEnum.Reconciled:
                     return "Giao dịch đã đối soát";
                 default:
                     return "Không xác định";
