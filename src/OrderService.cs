@@ -93,8 +93,7 @@ namespace GALREVAN.OrderService.Business
 
 			// The paging figures are copied from the id page, so totals reflect the repository
 			// query and not the number of orders loaded.
-			var retVal = new Framework.Common.Pagination<IOrderGroup>(orders, idsPage.TotalRecords, idsPage.CurrentPage, idsPage.PageSize);
-			return retVal;
+			return new Framework.Common.Pagination<IOrderGroup>(orders, idsPage.TotalRecords, idsPage.CurrentPage, idsPage.PageSize);
 		}
 
 		public virtual async Task<Framework.Common.Pagination<IOrderGroup>> GetAllByUser(Guid applicationId, BaseOrderQueryModel queryModel, RequestUser actor)
@@ -124,8 +123,7 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task<Pagination<OrderPayment>> GetAllPaymentsAsync(Guid applicationId, OrderPaymentQueryModel queryModel)
 		{
 			var entityPage = await this._orderPaymentRepository.GetAllAsync(applicationId, queryModel);
-			var orderPayments = await _orderPaymentFactory.ConvertEntityToOrderPayment(entityPage);
-			return orderPayments;
+			return await _orderPaymentFactory.ConvertEntityToOrderPayment(entityPage);
 		}
 
 		public virtual async Task<Pagination<OrderPayment>> GetAllUserPaymentsAsync(Guid applicationId, OrderPaymentQueryModel queryModel, RequestUser actor)
@@ -278,9 +276,7 @@ namespace GALREVAN.OrderService.Business
 			string orderType)
 		{
 			var cart = await FindAsync(applicationId, orderId);
-			var retVal = cart.OrderForms.FirstOrDefault(x => x.Type == orderType);
-
-			return retVal;
+			return cart.OrderForms.FirstOrDefault(x => x.Type == orderType);
 		}
 
 		public virtual async Task<IOrderForm?> FindOrderFormByPaymentAsync(Guid applicationId, OrderPaymentId paymentId)
@@ -298,9 +294,7 @@ namespace GALREVAN.OrderService.Business
 			if (paymentEntity != null)
 			{
 				var orderFormEntity = await _orderFormRepository.FindAsync(applicationId, paymentEntity.OrderFormId);
-				var orderForm = await _orderFormFactory.ConvertEntityToOrderForm(orderFormEntity, false, getLineItems);
-
-				return orderForm;
+				return await _orderFormFactory.ConvertEntityToOrderForm(orderFormEntity, false, getLineItems);
 			}
 
 			return null;
@@ -337,8 +331,7 @@ namespace GALREVAN.OrderService.Business
 				throw new ArgumentException("OrderPaymentNotFound");
 			}
 
-			var retVal = await _orderPaymentFactory.ConvertEntityToOrderPayment(payment);
-			return retVal;
+			return await _orderPaymentFactory.ConvertEntityToOrderPayment(payment);
 		}
 		#endregion
 
@@ -776,9 +769,7 @@ namespace GALREVAN.OrderService.Business
 
 		protected virtual async Task<OrderGroup?> FindAsyncWithoutCache(Guid applicationId, OrderId orderId)
 		{
-			var order = await FindOrderGroupDetailAsync(applicationId, orderId);
-			if (order == null) return null;
-			return order;
+			return await FindOrderGroupDetailAsync(applicationId, orderId);
 		}
 		#endregion
 
@@ -1135,16 +1126,6 @@ namespace GALREVAN.OrderService.Business
 				orderGroup.OrderNumber = await GetOrCreateOrderNumber(applicationId, orderGroup);
 				// The name is built from the customer name and the local date in dd/MM/yyyy form.
 				orderGroup.Name = "Đơn hàng của " + orderGroup.CustomerName + " ngày " + DateTime.Now.ToString("dd/MM/yyyy");
-				if (payments != null && payments.Any())
-				{
-					var payment = payments.FirstOrDefault();
-					if (payment != null)
-					{
-						orderGroup.CreatedChannel = payment.PaymentMethodName;
-					}
-				}
-
-
 				if (payments != null && payments.Any())
 				{
 					var payment = payments.FirstOrDefault();
