@@ -202,8 +202,8 @@ namespace GALREVAN.OrderService.Business
                     payment.IsSync = isSync;
                 }
             }
-            var ordeAddresses = orderGroup.Addresses;
-            foreach (var address in ordeAddresses)
+            var orderAddresses = orderGroup.Addresses;
+            foreach (var address in orderAddresses)
             {
                 address.IsSync = isSync;
             }

@@ -30,9 +30,9 @@ namespace GALREVAN.OrderService.Business
         }
         public virtual async Task<OrderForm?> ConvertEntityToOrderForm(BaseOrderFormEntity orderForm, bool getPayments, bool getLineItems)
         {
-            var config = OrderFormMapper();
+            var mapper = OrderFormMapper();
 
-            var res = config.Map<BaseOrderFormEntity, OrderForm>(orderForm);
+            var res = mapper.Map<BaseOrderFormEntity, OrderForm>(orderForm);
             // Each flag costs one repository query per form, so bulk callers that need neither
             // should use the overload with both set to false.
             if (getPayments)
@@ -45,8 +45,8 @@ namespace GALREVAN.OrderService.Business
 
             if (getLineItems)
             {
-                var unitsByForm = await _baseOrderLineItemRepository.GetByOrderFormAsync(orderForm.ApplicationId, res.OrderFormId);
-                res.LineItemEntities = await _orderLineItemFactory.MapperOrderLineItem(unitsByForm);
+                var lineItemsByForm = await _baseOrderLineItemRepository.GetByOrderFormAsync(orderForm.ApplicationId, res.OrderFormId);
+                res.LineItemEntities = await _orderLineItemFactory.MapperOrderLineItem(lineItemsByForm);
             }
 
             return res;

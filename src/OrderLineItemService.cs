@@ -39,8 +39,8 @@ namespace GALREVAN.OrderService.Business
         public virtual async Task<Pagination<ILineItem>> GetAllAsync(Guid applicationId, OrderLineItemQueryModel queryModel)
         {
             var resGetAll = await _lineItemRepository.GetAllAsync(applicationId, queryModel);
-            var orders = await _orderLineItemFactory.MapperOrderLineItem(resGetAll.Content);
-            return new Pagination<ILineItem>(orders, resGetAll.TotalRecords, resGetAll.CurrentPage, resGetAll.PageSize);
+            var lineItems = await _orderLineItemFactory.MapperOrderLineItem(resGetAll.Content);
+            return new Pagination<ILineItem>(lineItems, resGetAll.TotalRecords, resGetAll.CurrentPage, resGetAll.PageSize);
         }
 
         public virtual async Task<IEnumerable<ILineItem>> GetByOrderAsync(

@@ -138,28 +138,28 @@ namespace GALREVAN.OrderService.Business
 		#region Get
 		public virtual async Task<IEnumerable<IOrderForm>> GetOrderFormsAsync(Guid applicationId, OrderId orderId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			return cart.OrderForms;
+			var order = await FindAsync(applicationId, orderId);
+			return order.OrderForms;
 		}
 
 		public virtual async Task<IEnumerable<ILineItem>> GetOrderLineItemsAsync(Guid applicationId, OrderId orderId, OrderFormId orderFormId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			// Returns null, not an empty list, when the form is not part of the order.
 			return form?.LineItems;
 		}
 
 		public virtual async Task<IEnumerable<IOrderAddress>> GetOrderAddressesAsync(Guid applicationId, OrderId orderId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			return cart.Addresses;
+			var order = await FindAsync(applicationId, orderId);
+			return order.Addresses;
 		}
 
 		public virtual async Task<IEnumerable<IPayment>> GetOrderPaymentsAsync(Guid applicationId, OrderId orderId, OrderFormId orderFormId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			return form?.Payments;
 		}
 
@@ -267,16 +267,16 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task<IOrderForm?> FindOrderFormAsync(Guid applicationId, OrderId orderId,
 			OrderFormId orderFormId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
+			var order = await FindAsync(applicationId, orderId);
 
-			return cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			return order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 		}
 
 		public virtual async Task<IOrderForm?> FindByTypeAsync(Guid applicationId, OrderId orderId,
 			string orderType)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			return cart.OrderForms.FirstOrDefault(x => x.Type == orderType);
+			var order = await FindAsync(applicationId, orderId);
+			return order.OrderForms.FirstOrDefault(x => x.Type == orderType);
 		}
 
 		public virtual async Task<IOrderForm?> FindOrderFormByPaymentAsync(Guid applicationId, OrderPaymentId paymentId)
@@ -303,23 +303,23 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task<ILineItem?> FindOrderLineItemAsync(Guid applicationId, OrderId orderId,
 			OrderFormId orderFormId, OrderLineItemId lineItemId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			return form?.LineItems.FirstOrDefault(x => x.LineItemId == lineItemId.AsPrimitive());
 		}
 
 		public virtual async Task<IOrderAddress?> FindOrderAddressAsync(Guid applicationId, OrderId orderId,
 			OrderAddressId addressId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			return cart.Addresses.FirstOrDefault(x => x.OrderAddressId == addressId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			return order.Addresses.FirstOrDefault(x => x.OrderAddressId == addressId.AsPrimitive());
 		}
 
 		public virtual async Task<IPayment?> FindOrderPaymentAsync(Guid applicationId, OrderId orderId,
 			OrderFormId orderFormId, OrderPaymentId paymentId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			return form?.Payments.FirstOrDefault(x => x.PaymentId == paymentId.AsPrimitive());
 		}
 
