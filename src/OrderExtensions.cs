@@ -33,8 +33,6 @@ namespace GALREVAN.OrderService.Business
 
             var applicationId = orderGroup.ApplicationId;
             var orderId = orderGroup.Id;
-            var customerId = orderGroup.CustomerId;
-            var customerName = orderGroup.CustomerName;
 
             var result = new OrderForm
             {

@@ -1,5 +1,4 @@
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Entities;
 using GALREVAN.OrderService.Entities;
 using GALREVAN.OrderService.Entities.Interfaces;
 
@@ -17,7 +16,7 @@ namespace GALREVAN.OrderService.Business
             {
                 orderGroup.Id = Guid.NewGuid();
             }
-            ((BaseApplicationEntity)orderGroup).ApplicationId = applicationId;
+            orderGroup.ApplicationId = applicationId;
             var orderId = orderGroup.Id;
             var customerId = orderGroup.CustomerId;
             var customerName = orderGroup.CustomerName;

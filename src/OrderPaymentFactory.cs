@@ -23,8 +23,7 @@ namespace GALREVAN.OrderService.Business
 
         public virtual async Task<IEnumerable<OrderPayment>> ConvertEntityToOrderPayment(IEnumerable<BaseOrderFormPaymentEntity> orderPayments)
         {
-            var result = await orderPayments.SelectAsync(async x => await ConvertEntityToOrderPayment(x));
-            return result;
+            return await orderPayments.SelectAsync(async x => await ConvertEntityToOrderPayment(x));
         }
 
         /// <summary>
@@ -73,8 +72,7 @@ namespace GALREVAN.OrderService.Business
 
         public virtual async Task<IEnumerable<BaseOrderFormPaymentEntity>> MapperOrderPaymentEntity(IEnumerable<OrderPayment> orderPayments)
         {
-            var result = await orderPayments.SelectAsync(async x => await MapperOrderPaymentEntity(x));
-            return result;
+            return await orderPayments.SelectAsync(async x => await MapperOrderPaymentEntity(x));
         }
         #endregion
 
