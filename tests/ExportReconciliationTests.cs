@@ -13,7 +13,7 @@ using Xunit;
 namespace GALREVAN.OrderService.Tests
 {
     /// <summary>
-    /// J26-J29: the two Excel exports (read back from the saved xlsx), the reconciliation records
+    /// The two Excel exports (read back from the saved xlsx), the reconciliation records
     /// and TransactionControlHelper, the reconciliation periods.
     /// </summary>
     public class ExportReconciliationTests
@@ -24,7 +24,7 @@ namespace GALREVAN.OrderService.Tests
         private static readonly DateTime Day = new(2024, 5, 10, 3, 0, 0, DateTimeKind.Utc);
 
         [Fact]
-        public async Task J26_PaymentsOfAPeriodAreExportedOneRowEach()
+        public async Task PaymentsOfAPeriodAreExportedOneRowEach()
         {
             using var host = new TestHost();
             var payments = await SavePaymentsAsync(host,
@@ -52,7 +52,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J27_PaymentsAndTheirRecordsAreExportedTwoRowsEachColouredByMatch()
+        public async Task PaymentsAndTheirRecordsAreExportedTwoRowsEachColouredByMatch()
         {
             using var host = new TestHost();
             var payments = await SavePaymentsAsync(host,
@@ -89,7 +89,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J28_RecordsAreSavedFoundByIdPeriodAndTransactionAndDeleted_HelperWritesAndFindsFiles()
+        public async Task RecordsAreSavedFoundByIdPeriodAndTransactionAndDeleted_HelperWritesAndFindsFiles()
         {
             using var host = new TestHost();
             var repository = host.Get<IPaymentTransactionControlRepository>();
@@ -124,7 +124,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J29_PeriodsAreQueriedFoundSavedPatchedAndDeleted()
+        public async Task PeriodsAreQueriedFoundSavedPatchedAndDeleted()
         {
             using var host = new TestHost();
             var actor = host.User.UserId;

@@ -58,7 +58,7 @@ namespace GALREVAN.OrderService.Tests
     }
 
     /// <summary>
-    /// J10: querying orders, and the filters, paging and sorting it rests on.
+    /// Querying orders, and the filters, paging and sorting it rests on.
     /// </summary>
     public class OrderQueryTests : IClassFixture<OrderQueryFixture>
     {
@@ -76,7 +76,7 @@ namespace GALREVAN.OrderService.Tests
             string.Join(",", sorted ? page.Content.Select(x => x.Name).OrderBy(x => x) : page.Content.Select(x => x.Name));
 
         [Fact]
-        public async Task J10_QueryOrders_AllByUserAndByCustomer()
+        public async Task QueryOrders_AllByUserAndByCustomer()
         {
             var user = _fixture.Host.User;
             Assert.Equal("Alpha,Bravo,Charlie", Names(await _service.GetAllAsync(App, new BaseOrderQueryModel())));

@@ -10,7 +10,8 @@ using Xunit;
 namespace GALREVAN.OrderService.Tests
 {
     /// <summary>
-    /// Jobs J8-J18 of the order service and the save, cache and delete rules they rest on.
+    /// The order service: saving, finding, patching and deleting orders and their parts, and the save,
+    /// cache and delete rules they rest on.
     /// </summary>
     public class OrderServiceTests
     {
@@ -41,7 +42,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J08_SaveOrder_WithAndWithoutDetails()
+        public async Task SaveOrder_WithAndWithoutDetails()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -70,7 +71,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J09_FindOrderAndItsParts()
+        public async Task FindOrderAndItsParts()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -105,7 +106,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J11_SaveAndRemoveOrderForms()
+        public async Task SaveAndRemoveOrderForms()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -124,7 +125,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J12_SaveOrderAddresses()
+        public async Task SaveOrderAddresses()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -139,7 +140,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J13_SaveOrderLineItems()
+        public async Task SaveOrderLineItems()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -154,7 +155,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J14_SaveOrderPayments()
+        public async Task SaveOrderPayments()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -177,7 +178,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J15_PatchOrderAndItsParts()
+        public async Task PatchOrderAndItsParts()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -201,7 +202,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J16_DeleteOrder_RemovesAllPartsAndReturnsIt()
+        public async Task DeleteOrder_RemovesAllPartsAndReturnsIt()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -222,7 +223,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J17_QueryPayments_AllAndByUser()
+        public async Task QueryPayments_AllAndByUser()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
@@ -236,7 +237,7 @@ namespace GALREVAN.OrderService.Tests
         }
 
         [Fact]
-        public async Task J18_GetOrCreateOrderNumber()
+        public async Task GetOrCreateOrderNumber()
         {
             using var host = new TestHost();
             var service = host.Get<IOrderService>();
