@@ -41,8 +41,8 @@ namespace GALREVAN.OrderService.Business
             // Each call builds a fresh mapper configuration. Loading forms and addresses adds two
             // repository queries per order, and the list and page overloads also come through
             // here.
-            var mm = OrderMapper();
-            var res = mm.Map<BaseOrderEntity, OrderGroup>(order);
+            var mapper = OrderMapper();
+            var res = mapper.Map<BaseOrderEntity, OrderGroup>(order);
             if (getFormsDetail)
             {
                 // The lookups use res.Id from the mapped result together with ApplicationId from
@@ -94,8 +94,8 @@ namespace GALREVAN.OrderService.Business
             // Task.Delay(0) returns an already completed task, so the await does not yield and the
             // mapping runs synchronously on the caller.
             await Task.Delay(0);
-            var mm = OrderMapper();
-            return mm.Map<OrderGroup, BaseOrderEntity>(orderGroup);
+            var mapper = OrderMapper();
+            return mapper.Map<OrderGroup, BaseOrderEntity>(orderGroup);
         }
 
         /// <summary>
@@ -111,9 +111,9 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public virtual async Task<CartModel> MapperOrderToCartModel(OrderGroup order)
         {
-            var mm = OrderCartMapper();
+            var mapper = OrderCartMapper();
             await Task.Delay(0);
-            return mm.Map<OrderGroup, CartModel>(order);
+            return mapper.Map<OrderGroup, CartModel>(order);
         }
 
 
@@ -132,9 +132,9 @@ namespace GALREVAN.OrderService.Business
         /// <returns>Entity</returns>
         public virtual async Task<OrderLineItem> MapperLineItemPatchToLineItemEntity(LineItemCartPatchRequestModel model)
         {
-            var mm = OrderCartMapper();            
+            var mapper = OrderCartMapper();            
             await Task.Delay(0);
-            return mm.Map<LineItemCartPatchRequestModel, OrderLineItem>(model);
+            return mapper.Map<LineItemCartPatchRequestModel, OrderLineItem>(model);
         }
 
         /// <summary>

@@ -16,10 +16,10 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public virtual Task<OrderLineItem> MapperOrderLineItem(BaseOrderLineItemEntity orderLineItem)
         {
-            var mm = OrderLineItemMapper();
+            var mapper = OrderLineItemMapper();
             // The mapper is built on the calling thread; only the Map call runs inside the
             // thread-pool task.
-            return Task.Run(() => { return mm.Map<BaseOrderLineItemEntity, OrderLineItem>(orderLineItem); });
+            return Task.Run(() => { return mapper.Map<BaseOrderLineItemEntity, OrderLineItem>(orderLineItem); });
         }
 
         public virtual async Task<IEnumerable<OrderLineItem>> MapperOrderLineItem(IEnumerable<BaseOrderLineItemEntity> orderLineItems)
@@ -46,8 +46,8 @@ namespace GALREVAN.OrderService.Business
         /// <returns>Entity</returns>
         public virtual Task<BaseOrderLineItemEntity> ConvertToLineItemEntity(OrderLineItem orderLineItemModel)
         {
-            var mm = OrderLineItemMapper();
-            return Task.Run(() => { return mm.Map<OrderLineItem, BaseOrderLineItemEntity>(orderLineItemModel); });
+            var mapper = OrderLineItemMapper();
+            return Task.Run(() => { return mapper.Map<OrderLineItem, BaseOrderLineItemEntity>(orderLineItemModel); });
         }
 
         /// <summary>
@@ -78,8 +78,8 @@ namespace GALREVAN.OrderService.Business
         /// </summary>
         public virtual Task<OrderLineItemPatchUpdateModel> MapperOrderLineItemPatchUpdateModel(OrderLineItem orderLineItemModel)
         {
-            var mm = OrderLineItemMapper();
-            return Task.Run(() => { return mm.Map<OrderLineItem, OrderLineItemPatchUpdateModel>(orderLineItemModel); });
+            var mapper = OrderLineItemMapper();
+            return Task.Run(() => { return mapper.Map<OrderLineItem, OrderLineItemPatchUpdateModel>(orderLineItemModel); });
         }
 
         public virtual async Task<IEnumerable<OrderLineItemPatchUpdateModel>> MapperOrderLineItemPatchUpdateModel(IEnumerable<OrderLineItem> orderLineItems)
