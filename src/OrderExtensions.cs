@@ -33,8 +33,6 @@ namespace GALREVAN.OrderService.Business
 
             var applicationId = orderGroup.ApplicationId;
             var orderId = orderGroup.Id;
-            var customerId = orderGroup.CustomerId;
-            var customerName = orderGroup.CustomerName;
 
             var result = new OrderForm
             {
@@ -202,8 +200,8 @@ namespace GALREVAN.OrderService.Business
                     payment.IsSync = isSync;
                 }
             }
-            var ordeAddresses = orderGroup.Addresses;
-            foreach (var address in ordeAddresses)
+            var orderAddresses = orderGroup.Addresses;
+            foreach (var address in orderAddresses)
             {
                 address.IsSync = isSync;
             }

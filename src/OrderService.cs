@@ -93,8 +93,7 @@ namespace GALREVAN.OrderService.Business
 
 			// The paging figures are copied from the id page, so totals reflect the repository
 			// query and not the number of orders loaded.
-			var retVal = new Framework.Common.Pagination<IOrderGroup>(orders, idsPage.TotalRecords, idsPage.CurrentPage, idsPage.PageSize);
-			return retVal;
+			return new Framework.Common.Pagination<IOrderGroup>(orders, idsPage.TotalRecords, idsPage.CurrentPage, idsPage.PageSize);
 		}
 
 		public virtual async Task<Framework.Common.Pagination<IOrderGroup>> GetAllByUser(Guid applicationId, BaseOrderQueryModel queryModel, RequestUser actor)
@@ -124,8 +123,7 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task<Pagination<OrderPayment>> GetAllPaymentsAsync(Guid applicationId, OrderPaymentQueryModel queryModel)
 		{
 			var entityPage = await this._orderPaymentRepository.GetAllAsync(applicationId, queryModel);
-			var orderPayments = await _orderPaymentFactory.ConvertEntityToOrderPayment(entityPage);
-			return orderPayments;
+			return await _orderPaymentFactory.ConvertEntityToOrderPayment(entityPage);
 		}
 
 		public virtual async Task<Pagination<OrderPayment>> GetAllUserPaymentsAsync(Guid applicationId, OrderPaymentQueryModel queryModel, RequestUser actor)
@@ -140,28 +138,28 @@ namespace GALREVAN.OrderService.Business
 		#region Get
 		public virtual async Task<IEnumerable<IOrderForm>> GetOrderFormsAsync(Guid applicationId, OrderId orderId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			return cart.OrderForms;
+			var order = await FindAsync(applicationId, orderId);
+			return order.OrderForms;
 		}
 
 		public virtual async Task<IEnumerable<ILineItem>> GetOrderLineItemsAsync(Guid applicationId, OrderId orderId, OrderFormId orderFormId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			// Returns null, not an empty list, when the form is not part of the order.
 			return form?.LineItems;
 		}
 
 		public virtual async Task<IEnumerable<IOrderAddress>> GetOrderAddressesAsync(Guid applicationId, OrderId orderId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			return cart.Addresses;
+			var order = await FindAsync(applicationId, orderId);
+			return order.Addresses;
 		}
 
 		public virtual async Task<IEnumerable<IPayment>> GetOrderPaymentsAsync(Guid applicationId, OrderId orderId, OrderFormId orderFormId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			return form?.Payments;
 		}
 
@@ -269,18 +267,16 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task<IOrderForm?> FindOrderFormAsync(Guid applicationId, OrderId orderId,
 			OrderFormId orderFormId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
+			var order = await FindAsync(applicationId, orderId);
 
-			return cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			return order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 		}
 
 		public virtual async Task<IOrderForm?> FindByTypeAsync(Guid applicationId, OrderId orderId,
 			string orderType)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var retVal = cart.OrderForms.FirstOrDefault(x => x.Type == orderType);
-
-			return retVal;
+			var order = await FindAsync(applicationId, orderId);
+			return order.OrderForms.FirstOrDefault(x => x.Type == orderType);
 		}
 
 		public virtual async Task<IOrderForm?> FindOrderFormByPaymentAsync(Guid applicationId, OrderPaymentId paymentId)
@@ -298,9 +294,7 @@ namespace GALREVAN.OrderService.Business
 			if (paymentEntity != null)
 			{
 				var orderFormEntity = await _orderFormRepository.FindAsync(applicationId, paymentEntity.OrderFormId);
-				var orderForm = await _orderFormFactory.ConvertEntityToOrderForm(orderFormEntity, false, getLineItems);
-
-				return orderForm;
+				return await _orderFormFactory.ConvertEntityToOrderForm(orderFormEntity, false, getLineItems);
 			}
 
 			return null;
@@ -309,23 +303,23 @@ namespace GALREVAN.OrderService.Business
 		public virtual async Task<ILineItem?> FindOrderLineItemAsync(Guid applicationId, OrderId orderId,
 			OrderFormId orderFormId, OrderLineItemId lineItemId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			return form?.LineItems.FirstOrDefault(x => x.LineItemId == lineItemId.AsPrimitive());
 		}
 
 		public virtual async Task<IOrderAddress?> FindOrderAddressAsync(Guid applicationId, OrderId orderId,
 			OrderAddressId addressId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			return cart.Addresses.FirstOrDefault(x => x.OrderAddressId == addressId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			return order.Addresses.FirstOrDefault(x => x.OrderAddressId == addressId.AsPrimitive());
 		}
 
 		public virtual async Task<IPayment?> FindOrderPaymentAsync(Guid applicationId, OrderId orderId,
 			OrderFormId orderFormId, OrderPaymentId paymentId)
 		{
-			var cart = await FindAsync(applicationId, orderId);
-			var form = cart.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
+			var order = await FindAsync(applicationId, orderId);
+			var form = order.OrderForms.FirstOrDefault(x => x.OrderFormId == orderFormId.AsPrimitive());
 			return form?.Payments.FirstOrDefault(x => x.PaymentId == paymentId.AsPrimitive());
 		}
 
@@ -337,8 +331,7 @@ namespace GALREVAN.OrderService.Business
 				throw new ArgumentException("OrderPaymentNotFound");
 			}
 
-			var retVal = await _orderPaymentFactory.ConvertEntityToOrderPayment(payment);
-			return retVal;
+			return await _orderPaymentFactory.ConvertEntityToOrderPayment(payment);
 		}
 		#endregion
 
@@ -776,9 +769,7 @@ namespace GALREVAN.OrderService.Business
 
 		protected virtual async Task<OrderGroup?> FindAsyncWithoutCache(Guid applicationId, OrderId orderId)
 		{
-			var order = await FindOrderGroupDetailAsync(applicationId, orderId);
-			if (order == null) return null;
-			return order;
+			return await FindOrderGroupDetailAsync(applicationId, orderId);
 		}
 		#endregion
 
@@ -1135,16 +1126,6 @@ namespace GALREVAN.OrderService.Business
 				orderGroup.OrderNumber = await GetOrCreateOrderNumber(applicationId, orderGroup);
 				// The name is built from the customer name and the local date in dd/MM/yyyy form.
 				orderGroup.Name = "Đơn hàng của " + orderGroup.CustomerName + " ngày " + DateTime.Now.ToString("dd/MM/yyyy");
-				if (payments != null && payments.Any())
-				{
-					var payment = payments.FirstOrDefault();
-					if (payment != null)
-					{
-						orderGroup.CreatedChannel = payment.PaymentMethodName;
-					}
-				}
-
-
 				if (payments != null && payments.Any())
 				{
 					var payment = payments.FirstOrDefault();
